@@ -2,11 +2,8 @@ using System;
 using System.Threading.Tasks;
 using Knight.Core;
 using Knight.Framework.Net;
-using Knight.Framework.UI;
 using UnityEngine;
-using UnityEngine.Rendering;
 
-using Game.UI;
 
 namespace Game
 {

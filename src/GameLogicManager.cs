@@ -8,10 +8,8 @@ using UnityEngine.UI;
 using System.Threading.Tasks;
 using Knight.Framework.Net;
 using Knight.Framework.TypeResolve;
-using Game.UI;
 using Game.Net;
 using Knight.Core.WindJson;
-using UnityFx.Async;
 namespace Game
 {
     public class GameLogicManager : IGameLogicManager

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using UI = UnityEngine.UI;
 
 using Knight.Core;
-using Knight.Framework.Hotfix;
 
 
 using Game.Core;

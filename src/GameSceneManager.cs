@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Knight.Core;
 using Knight.Core.WindJson;
 using Knight.Framework;
-using UnityEngine.SceneManagement;
 
 namespace Game
 {

@@ -10,7 +10,6 @@ using Knight.Framework.TypeResolve;
 using Game.Core;
 using Knight.Core;
 using Knight.Framework.Game;
-using Game.UI;
 
 namespace Game
 {

@@ -363,6 +363,35 @@ namespace Game
             }
         }
         
+        private string mPlayerLevel;
+
+        [DataBinding]
+        public string PlayerLevel
+        {
+            get { return mPlayerLevel; }
+            set
+            {
+                mPlayerLevel = value;
+                PropChanged("PlayerLevel");
+            }
+        }
+
+        private string mWaterText;
+
+        /// <summary>
+        /// The bound name is "WaterTx", not the field's name; a view must bind to "WaterTx".
+        /// </summary>
+        [DataBinding]
+        public string WaterTx
+        {
+            get { return mWaterText; }
+            set
+            {
+                mWaterText = value;
+                PropChanged("WaterTx");
+            }
+        }
+
         /// <summary>
         /// Set true by OnInitialize and set false by OnUpdate once sign-in reaches day 21.
         /// </summary>

@@ -232,7 +232,7 @@ namespace Game
         /// <summary>
         /// 道具获取方式。
         /// </summary>
-        public int ObtainType { get; private set; }
+        public uint ObtainType { get; private set; }
 
         /// <summary>
         /// 道具价格。
@@ -277,7 +277,7 @@ namespace Game
             nOffset += sizeof(int);
 
             if (BitConverter.IsLittleEndian) Array.Reverse(rData, nOffset, sizeof(int));
-            ObtainType = (int)BitConverter.ToUInt32(rData, nOffset);
+            ObtainType = BitConverter.ToUInt32(rData, nOffset);
             nOffset += sizeof(int);
 
             if (BitConverter.IsLittleEndian) Array.Reverse(rData, nOffset, sizeof(int));

@@ -8,7 +8,6 @@ using Knight.Core;
 using Knight.Core.WindJson;
 using Knight.Framework;
 using Knight.Framework.AssetBundles;
-using UnityFx.Async;
 
 namespace Game
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Game.Core;
 using Game.Net;
-using Game.UI;
 using Knight.Core;
 using Knight.Core.WindJson;
 using Knight.Framework;

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Framework;
 using Game.Core;
-using Knight;
 using Knight.Core;
 using Knight.Framework;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Events;
 using Knight.Framework.Sound;
 
 namespace Game
@@ -328,9 +325,9 @@ namespace Game
         /// </summary>
         protected override void OnUpdate(float fDeltaTime)
         {
-            // Frames outside the CountDown..GameRelive span of the enum do nothing, so loading,
+            // Frames outside the GameReadyGo..GameRelive span of the enum do nothing, so loading,
             // init data and the end state neither move actors, resolve deaths nor collide.
-            if (StageState < GameStageState.GameCountDown || StageState > GameStageState.GameRelive)
+            if (StageState < GameStageState.GameReadyGo || StageState > GameStageState.GameRelive)
                 return;
             //
             if (StageState == GameStageState.GameStarting)
