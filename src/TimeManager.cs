@@ -51,7 +51,7 @@ namespace Game
                 // Adds the real seconds elapsed since the last sync to the synced value. Example:
                 // synced 1000, 2.5 s later this gives 1002.5.
                 float sTimeCountNow = Time.realtimeSinceStartup - mStartCountTime;
-                mServerRealTime = mNetServerTime + sTimeCountNow;
+                mServerRealTime = mNetServerTime + (double)sTimeCountNow;
             }
             if (mTimeSync != null)
             {
