@@ -220,6 +220,7 @@ namespace Game
             if (CheckCurVedioDateIsOverOneDay())
             {
                 TSingleton<Account>.Instance.GameActor.Value.VideoCount = Constant.GetGainCionCountByVideo();
+                TSingleton<Account>.Instance.GameActor.Value.VideoDateTime = DateTime.Now.Ticks;
             }
             mvideoCount = TSingleton<Account>.Instance.GameActor.Value.VideoCount;
             if (mvideoCount==0)

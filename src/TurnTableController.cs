@@ -287,7 +287,7 @@ namespace Game
                 TSingleton<Account>.Instance.GameActor.Value.LotteryCount = Constant.GetLotteryCountByVideo();
             }
             // With no spins left, only a message is shown.
-            if (mLotteryCount == 0)
+            if (TSingleton<Account>.Instance.GameActor.Value.LotteryCount == 0)
             {
                 Toast.Instance.Show(TSingleton<LocalizationManager>.Instance.GetMultiLanguage(MultiLanguageID.YouHaveToWatchAdsAfterOneDay),1.5f);
                 return;
@@ -296,7 +296,7 @@ namespace Game
             // flag is cleared so this applies to one spin only.
             if (mIsNotifyAdsOpen)
             {
-                mLotteryCount = mLotteryCount+1;
+                TSingleton<Account>.Instance.GameActor.Value.LotteryCount += 1;
                 DoLottery();
                 mIsNotifyAdsOpen = false;
                 return;

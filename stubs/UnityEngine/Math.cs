@@ -14,7 +14,10 @@ namespace UnityEngine
         public static float Clamp(float fValue, float fMin, float fMax) { return fValue < fMin ? fMin : (fValue > fMax ? fMax : fValue); }
         public static int Clamp(int nValue, int nMin, int nMax) { return nValue < nMin ? nMin : (nValue > nMax ? nMax : nValue); }
         public static float Clamp01(float fValue) { return Clamp(fValue, 0f, 1f); }
-        public static float Lerp(float fA, float fB, float fT) { return fA + (fB - fA) * Clamp01(fT); }
+        /// <summary>
+        /// As documented: a at t = 0, exactly b at t = 1, clamped between.
+        /// </summary>
+        public static float Lerp(float fA, float fB, float fT) { return fT >= 1f ? fB : fA + (fB - fA) * Clamp01(fT); }
         public static float InverseLerp(float fA, float fB, float fValue) { return fA != fB ? Clamp01((fValue - fA) / (fB - fA)) : 0f; }
         public static float Max(float fA, float fB) { return fA > fB ? fA : fB; }
         public static int Max(int nA, int nB) { return nA > nB ? nA : nB; }
