@@ -26,9 +26,17 @@ namespace Knight.Framework
 
         public async Task<SceneLoaderRequest> Load(string rABPath, string rAssetName)
         {
+            return new SceneLoaderRequest { SceneGo = await LoadCopy(rABPath, rAssetName) };
+        }
+
+        /// <summary>
+        /// An instantiated copy of a prefab asset, or null when the asset is missing or no prefab.
+        /// </summary>
+        internal static async Task<GameObject> LoadCopy(string rABPath, string rAssetName)
+        {
             ABLoaderRequest rRequest = await ABLoader.Instance.LoadAsset(rABPath, rAssetName, ABPlatform.Instance.IsSumilateMode_GUI());
             GameObject rPrefab = rRequest.Asset as GameObject;
-            return new SceneLoaderRequest { SceneGo = rPrefab != null ? UnityEngine.Object.Instantiate(rPrefab) : null };
+            return rPrefab != null ? UnityEngine.Object.Instantiate(rPrefab) : null;
         }
     }
 
@@ -51,9 +59,7 @@ namespace Knight.Framework
 
         public async Task<AvatarLoaderRequest> Load(string rABPath, string rAssetName)
         {
-            ABLoaderRequest rRequest = await ABLoader.Instance.LoadAsset(rABPath, rAssetName, ABPlatform.Instance.IsSumilateMode_GUI());
-            GameObject rPrefab = rRequest.Asset as GameObject;
-            return new AvatarLoaderRequest { AvatarGo = rPrefab != null ? UnityEngine.Object.Instantiate(rPrefab) : null };
+            return new AvatarLoaderRequest { AvatarGo = await SceneAssetLoader.LoadCopy(rABPath, rAssetName) };
         }
     }
 
