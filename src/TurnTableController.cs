@@ -569,6 +569,7 @@ namespace Game
                 // Stamping today keeps the daily reset from firing again until the date changes.
                 TSingleton<Account>.Instance.GameActor.Value.LotteryDateTime = DateTime.Now.Ticks;
                 TSingleton<Account>.Instance.GameActor.Value.LotteryCount--;
+                TSingleton<Account>.Instance.GameActor.Save();
                 mLotteryCount = TSingleton<Account>.Instance.GameActor.Value.LotteryCount;
                 TurnTable.LotteryName = mLotteryCount == 0 ? TSingleton<LocalizationManager>.Instance.GetMultiLanguage(MultiLanguageID.WatchAds) : TSingleton<LocalizationManager>.Instance.GetMultiLanguage(MultiLanguageID.Lottery);
                 TurnTable.IsLoterryBtnGray = mLotteryCount == 0;

@@ -108,6 +108,7 @@ namespace Game.Tests
 
                 rRun.Run("click KNTurntable OnBtnLottery_Clicked");
                 Assert.Contains("[Ads] video 160531 played to the end", rRun.Output);
+                Assert.Equal(2, Saved(rRun, "GameActor", "LotteryCount"));
                 string sAward = Spin(rRun, rTable);
                 Assert.Equal(2, Data().LotteryCount);
                 Assert.Equal(new[] { sAward + "|" + Slot(rTable, "AwardImg", Region(rTable)) }, Awards(rRun));
