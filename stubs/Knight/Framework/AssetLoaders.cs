@@ -102,17 +102,36 @@ namespace Knight.Framework
     }
 
     /// <summary>
-    /// Loads the sound bundle (the sounds themselves are played by SoundManager).
+    /// Loads the sound bundle and keeps its clips by name (the sounds themselves are played by SoundManager).
     /// </summary>
     public class SoundAssetLoader : TSingleton<SoundAssetLoader>
     {
+        private readonly Dictionary<string, UnityEngine.Object> mClips = new Dictionary<string, UnityEngine.Object>();
+
         private SoundAssetLoader()
         {
         }
 
         public async Task Load(string rABPath)
         {
-            await ABLoader.Instance.LoadAllAssets(rABPath, ABPlatform.Instance.IsSumilateMode_GUI());
+            ABLoaderRequest rRequest = await ABLoader.Instance.LoadAllAssets(rABPath, ABPlatform.Instance.IsSumilateMode_GUI());
+            for (int i = 0; rRequest.AllAssets != null && i < rRequest.AllAssets.Length; i++)
+            {
+                if (rRequest.AllAssets[i] != null)
+                {
+                    mClips[rRequest.AllAssets[i].name] = rRequest.AllAssets[i];
+                }
+            }
+        }
+
+        /// <summary>
+        /// The loaded clip of that name, or null.
+        /// </summary>
+        internal UnityEngine.Object GetClip(string rName)
+        {
+            UnityEngine.Object rClip;
+            mClips.TryGetValue(rName, out rClip);
+            return rClip;
         }
     }
 

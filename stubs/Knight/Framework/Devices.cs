@@ -1,4 +1,4 @@
-// Replacement for the Knight framework: the sound player (a plain audio-device stand-in) and touch input.
+// Replacement for the Knight framework: the sound player (a plain audio-device stand-in playing the loaded clips) and touch input.
 using System;
 using Knight.Core;
 using UnityEngine;
@@ -23,7 +23,7 @@ namespace Knight.Framework.Sound
         /// </summary>
         public void PlayMulti(string rName)
         {
-            Console.WriteLine("[Sound] " + rName);
+            Play(rName);
         }
 
         /// <summary>
@@ -31,6 +31,19 @@ namespace Knight.Framework.Sound
         /// </summary>
         public void PlaySingle(string rName)
         {
+            Play(rName);
+        }
+
+        /// <summary>
+        /// Plays the clip of that name from the loaded sound bundle; an error when the bundle has none.
+        /// </summary>
+        private static void Play(string rName)
+        {
+            if (SoundAssetLoader.Instance.GetClip(rName) == null)
+            {
+                Debug.LogError("Cannot find sound " + rName);
+                return;
+            }
             Console.WriteLine("[Sound] " + rName);
         }
     }
