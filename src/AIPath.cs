@@ -131,12 +131,13 @@ namespace Game
 
         /// <summary>
         /// Greedy walk, not a shortest path: each step moves to the unvisited neighbour closest to
-        /// the end node. A dead end returns an empty list even when a route exists.
+        /// the end node. A dead end returns an empty list even when a route exists, and so do two
+        /// ends on the same node, where the actor heads straight for its target.
         /// </summary>
         public List<Vector3> GenPaths(PathLink rStartLink, PathLink rEndLink)
         {
             List<Vector3> rList = new List<Vector3>();
-            if (rStartLink == null || rEndLink == null) { return rList; }
+            if (rStartLink == null || rEndLink == null || rStartLink == rEndLink) { return rList; }
             rList.Add(rStartLink.Position * Scale);
 
             bool bContinue = true;

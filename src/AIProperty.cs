@@ -148,7 +148,7 @@ namespace Game
             if (mNextTime > Time.time) { return; }
 
             if (mTakeAWalk_TargetPath == null ||
-                Vector3.Distance(mTakeAWalk_TargetPath.Position, mActor.AvatarGo.transform.position) <= mActor.CalcScale())
+                Vector3.Distance(mTakeAWalk_TargetPath.Position * World.Instance.GameMode.StageScale, mActor.AvatarGo.transform.position) <= mActor.CalcScale())
             {
                 List<PathLink> rLinks = World.Instance.GameMode.AIPath.Links;
                 mTakeAWalk_TargetPath = rLinks[UnityEngine.Random.Range(0, rLinks.Count)];
@@ -156,7 +156,7 @@ namespace Game
 
             if (mTakeAWalk_TargetPath != null)
             {
-                RandMoveToDirection(mTakeAWalk_TargetPath.Position, true);
+                RandMoveToDirection(mTakeAWalk_TargetPath.Position * World.Instance.GameMode.StageScale, true);
             }
         }
 
@@ -225,7 +225,7 @@ namespace Game
             foreach (Actor rTmp in rSearchList)
             {
                 if (rTmp == mActor ||
-                    (rExclusiveList.IndexOf(rTmp) >= 0 && rExclusiveList.Count > 2)) { continue; }
+                    (rExclusiveList.IndexOf(rTmp) >= 0 && rExclusiveList.Count > 0)) { continue; }
                 if (rPlayer == null)
                 {
                     rPlayer = rTmp;

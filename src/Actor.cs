@@ -250,13 +250,13 @@ namespace Game
         public void UpdateActorMaterial(int nSkinItemID)
         {
             RofItemRow rItemData = TSingleton<RofManager>.Instance.RofItemTable.GetDataByID(nSkinItemID);
-            // An unknown item ID falls back to "mat_white", but that branch also runs when the
-            // material manager is missing and would then throw.
+            // An unknown item ID falls back to "mat_white"; without a material manager nothing is
+            // set.
             if (mActorMaterialMgr != null && rItemData != null)
             {
                 mActorMaterialMgr.SetMaterial(rItemData.ResName);
             }
-            else
+            else if (mActorMaterialMgr != null)
             {
                 mActorMaterialMgr.SetMaterial("mat_white");
             }
@@ -533,8 +533,8 @@ namespace Game
                 rLastName = "Guest_";
                 for (int i = 0; i < 8; i++)
                 {
-                    // The integer Range excludes the upper bound, so each digit is 0 to 8.
-                    rLastName += UnityEngine.Random.Range(0, 9);
+                    // The integer Range excludes the upper bound, so each digit is 0 to 9.
+                    rLastName += UnityEngine.Random.Range(0, 10);
                 }
             }
             else

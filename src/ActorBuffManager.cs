@@ -52,6 +52,11 @@ namespace Game
             mIsRunning = false;
             mCurSpeedTime = 0.0f;
             mActor.MoveSpeedFactor = 1.0f;
+            if (mRushEffectGo != null)
+            {
+                TSingleton<EffectPool>.Instance.Free("ChongCi_01", mRushEffectGo);
+                mRushEffectGo = null;
+            }
         }
 
         public void Update(float fDeltaTime)

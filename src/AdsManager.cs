@@ -194,10 +194,9 @@ namespace Game
         // EscapeAd 只支持 Android 平台
         public void CreateExitAds(Action rCreateCompleted)
         {
-            // The flag is set before Load, so Escape may call Show while the exit ad is still
-            // loading.
+            // The flag is set once the exit ad is received, so Escape never calls Show while it
+            // is still loading.
             mExitAd = new ExitAd(mExitPID);
-            mExitAdInit = true;
 
             // Both error and received release the caller, so it is never left waiting on the exit
             // ad.
@@ -208,6 +207,7 @@ namespace Game
             };
             mExitAd.ExitAdReceived = () =>
             {
+                mExitAdInit = true;
                 UtilTool.SafeExecute(rCreateCompleted);
                 Debug.Log("--------------------------------ExitAdReceived");
             };

@@ -35,9 +35,9 @@ namespace Game
             // CurStageIndex is such a position.
             mGameLevelInfos.Sort((a,b)=>a.StageIndex.CompareTo(b.StageIndex));
             mRealStageIndex = TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex;
-            // Past the last stage a random stage is played, while the stored index keeps its
-            // out-of-range value.
-            if (TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex >= mGameLevelInfos.Count)//超Index
+            // Past the last stage or below the first a random stage is played, while the stored
+            // index keeps its out-of-range value.
+            if (TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex < 0 || TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex >= mGameLevelInfos.Count)//超Index
                 mRealStageIndex = UnityEngine.Random.Range(0, mGameLevelInfos.Count);
         }
 
@@ -56,7 +56,7 @@ namespace Game
         {
             TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex++;
             mRealStageIndex = TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex;
-            if (TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex >= mGameLevelInfos.Count)//超Index
+            if (TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex < 0 || TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex >= mGameLevelInfos.Count)//超Index
                 mRealStageIndex = UnityEngine.Random.Range(0, mGameLevelInfos.Count);
             Save();
         }
@@ -65,8 +65,9 @@ namespace Game
         {
             TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex--;
             mRealStageIndex = TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex;
-            // Below zero a random stage is played, and the stored index stays negative.
-            if (TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex < 0)//超Index
+            // Below zero or past the last stage a random stage is played, and the stored index
+            // keeps its out-of-range value.
+            if (TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex < 0 || TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex >= mGameLevelInfos.Count)//超Index
                 mRealStageIndex = UnityEngine.Random.Range(0, mGameLevelInfos.Count);
             Save();
         }

@@ -364,7 +364,7 @@ namespace Game
 
             if (bIsDoubleCoin)
             {
-                mCurGainCoin *= 2;
+                mCurGainCoin *= Constant.GetGameOverGainedCoinMutiNum();
             }
 
             TSingleton<Account>.Instance.GameActor.Value.CoinCount += mCurGainCoin;

@@ -74,8 +74,8 @@ namespace Game
                 return;
             }
 
-            // A drag that lies exactly on one axis is skipped, and the previous heading stays.
-            if (rDir.x != 0 && rDir.y != 0)
+            // A drag that lies exactly on one axis turns the actor along that axis too.
+            if (rDir.x != 0 || rDir.y != 0)
             {
                 mActorDir.x = rDir.x;
                 mActorDir.z = rDir.y;

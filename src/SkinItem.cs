@@ -52,9 +52,7 @@ namespace Game
             set
             {
                 mIsLocked = value;
-                // This raises "Isowned", not "IsLocked". Bindings must use the name that is
-                // raised.
-                PropChanged("Isowned");
+                PropChanged("IsLocked");
             }
         }
 

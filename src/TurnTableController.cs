@@ -376,10 +376,11 @@ namespace Game
             time = TurTableData.Instance.AnimAccleCurve.Curve.Evaluate(time);
             mRotateAngleZ = Mathf.Lerp(mLastAngleZ, mTotalRotateAngleZ, time);
             TurnTable.RealRotateAngle = new Vector3(0, 0, mRotateAngleZ);
-            // The spin ends only when the angle equals the target exactly. InverseLerp clamps to 1
-            // once the time is up, so this holds only if the curve in TurTableData evaluates to
-            // exactly 1 at 1. Otherwise the wheel never stops.
-            if (TurnTable.RealRotateAngle.z == mTotalRotateAngleZ)
+            // The spin ends when the curve reaches 1, with the wheel on the target (Lerp may round
+            // to a float next to it, so the angle is not compared). InverseLerp clamps to 1 once
+            // the time is up, so this holds only if the curve in TurTableData evaluates to 1 at 1.
+            // Otherwise the wheel never stops.
+            if (time >= 1f)
             {
                 FrameManager.Instance.OpenPopupUI("KNAwardMassageBox", rView =>
                 {

@@ -365,13 +365,12 @@ namespace Game
             for (int i = 0; i < mPlayers.Count; ++i)
             {
                 Actor rActor = mPlayers[i];
-                // Both loops run over all pairs, so a touching pair A,B is handled twice per
-                // frame, once as (A,B) and once as (B,A). Each pass pushes both actors, so speeds
-                // take the larger value and directions add twice.
+                // Each touching pair is handled once per frame: with the main player first when it
+                // is one of the two, otherwise in list order. That pass pushes both actors.
                 for (int j = 0; j < mPlayers.Count; ++j)
                 {
                     Actor rCompareActor = mPlayers[j];
-                    if (rActor == rCompareActor)
+                    if (rActor == rCompareActor || (rActor != mMainPlayer && (rCompareActor == mMainPlayer || j < i)))
                         continue;
                     if (rActor.Collider(rCompareActor))
                         OnPlayerCollider(rActor, rCompareActor);

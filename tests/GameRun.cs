@@ -173,6 +173,22 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
         }
 
+        /// <summary>
+        /// A copy of the arena assets with one file's text replaced.
+        /// </summary>
+        public static string ArenaAssetsWith(string sFile, string sText)
+        {
+            string sDir = NewDir();
+            foreach (string sSource in Directory.GetFiles(sArenaAssets.Value, "*", SearchOption.AllDirectories))
+            {
+                string sTarget = Path.Combine(sDir, Path.GetRelativePath(sArenaAssets.Value, sSource));
+                Directory.CreateDirectory(Path.GetDirectoryName(sTarget));
+                File.Copy(sSource, sTarget);
+            }
+            File.WriteAllText(Path.Combine(sDir, sFile), sText);
+            return sDir;
+        }
+
         private static string Node(int nX, int nZ)
         {
             return "{\"name\":\"P" + nX + "_" + nZ + "\",\"position\":[" + nX + ",0," + nZ + "],\"components\":[{\"type\":\"SphereCollider\",\"fields\":{\"radius\":8}}],\"children\":[]}";

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -100,6 +101,12 @@ namespace Game.Tests
                 Assert.True(Vector3.Angle(rRivals[0].AvatarGo.transform.forward, rToNode) < 10f);
                 Hold(rRun, 1.4f, rRun.Player, rRivals[1], rRivals[2]);
                 Assert.True(rAI.IsInside());
+
+                // The actor it just hit is passed to be skipped: the next nearest is chased.
+                MethodInfo rSearch = typeof(AIProperty).GetMethod("SearchMinDistancePlayer", BindingFlags.Instance | BindingFlags.NonPublic);
+                Actor rNearest = (Actor)rSearch.Invoke(rAI, new object[] { new Actor[0] });
+                Actor rNext = (Actor)rSearch.Invoke(rAI, new object[] { new[] { rNearest } });
+                Assert.True(rNext != null && rNext != rNearest && rNext != rRivals[0]);
                 Clean(rRun);
             }
         }
@@ -217,6 +224,18 @@ namespace Game.Tests
                 Assert.True(rMain.CountDownTimerProcess > 0.9f && rMain.CountDownTimerProcess < 1f);
                 Clean(rRun);
             }
+            // An item gained while the main screen is open counts at the next round.
+            using (GameRun rRun = new GameRun())
+            {
+                rRun.Start();
+                Account.Instance.AddBagItem(1401, 1);
+                rRun.StartRound();
+                Assert.Equal("1", Hud(rRun).ClickCount);
+                rRun.Run("click KNMainFrame OnBtnItem_Clicked");
+                Assert.Equal("0", Hud(rRun).ClickCount);
+                Assert.False(Hud(rRun).IsItemActive);
+                Clean(rRun);
+            }
         }
 
         [Fact]
@@ -230,7 +249,7 @@ namespace Game.Tests
                 Put(rPlayer, 0, -14, Vector3.forward);
                 Put(rRival, 0, -16, Vector3.forward);
                 Put(rRivals[1], -16, 16, Vector3.forward);
-                Put(rRivals[2], 16, 16, Vector3.forward);
+                Put(rRivals[2], -16, 14, Vector3.forward);
                 rRival.Score = rRival.NewScore = 5;
                 rRun.Wait(Frame);
                 Has(rRun, "[Sound] hit2");
@@ -242,6 +261,10 @@ namespace Game.Tests
                 Assert.Equal(Mathf.Lerp(2.8f, 6.75f, 1f - fAngle / 90f) * 1.14f * 0.875f, rPlayer.ForceMoveSpeed, 3);
                 // Score +4, hit by a player facing away: the minimum.
                 Assert.Equal(1.6f, rRival.ForceMoveSpeed, 3);
+                // Rivals of one score, one hit from behind: scaled by 1.1 once for the one contact.
+                rPush = (Pos(rRivals[1]) - Pos(rRivals[2])).normalized;
+                fAngle = Mathf.Clamp(Vector3.Angle(rRivals[2].AvatarGo.transform.forward, rPush), 0f, 90f);
+                Assert.Equal(Mathf.Lerp(2.2f, 5.85f, 1f - fAngle / 90f) * 1.1f, rRivals[1].ForceMoveSpeed, 3);
 
                 Hold(rRun, 0.7f, rRivals);
                 Assert.Equal(0f, rPlayer.ForceMoveSpeed);
@@ -280,6 +303,8 @@ namespace Game.Tests
                 Assert.All(rArena.Links.Skip(1), r => Assert.Single(r.Links));
                 // A start beyond the first node goes in front; an end short of the last replaces it.
                 Path(rArena.SearchPath(new Vector3(15, 0, 0), new Vector3(-9, 0, 0)), 15, 0, 12, 0, 0, 0, -9, 0);
+                // Both ends nearest the same node: no detour, the actor heads straight for its target.
+                Assert.Empty(rArena.SearchPath(new Vector3(1, 0, 0), new Vector3(-1, 0, 1)));
 
                 GameObject rRoot = new GameObject("Stage");
                 Transform rNodes = new GameObject("AIPath").transform;
@@ -412,6 +437,8 @@ namespace Game.Tests
             {
                 using (GameRun rRun = Round())
                 {
+                    // A multiplier of 3 in the parameter table.
+                    typeof(RofParameterRow).GetProperty("Param1").SetValue(RofManager.Instance.RofParameterTable.GetDataByID(6), 3);
                     Win(rRun, rCase[0]);
                     // The game rolls Random.Range(0, 1000) and plays the video at 500 or less.
                     int nSeed = 0;
@@ -425,7 +452,7 @@ namespace Game.Tests
                     rRun.Run("click KNGameOver OnBtnDoubleContinue_Clicked");
                     string sNew = rRun.Output.Substring(nMark);
                     bool bVideo = rCase[0] && rCase[1];
-                    int nCoins = bVideo ? 120 : rCase[0] ? 60 : 50;
+                    int nCoins = bVideo ? 180 : rCase[0] ? 60 : 50;
                     Assert.Equal(bVideo, sNew.Contains("[Ads] video 160531 played to the end"));
                     Assert.Contains("[Toast] Got " + nCoins + " coins", sNew);
                     Coins(rRun, nCoins);

@@ -75,8 +75,11 @@ namespace Game.Tests
                 Assert.Contains("MessageInfo.MessageTips = Spend 200 coins?", rRun.Shown());
                 Assert.Equal(250, Data().CoinCount);
 
+                List<string> rChanged = new List<string>();
+                rSkin.GameSkin.SkinItems[1].PropertyChanged += rChanged.Add;
                 rRun.Run("click KNMessageBox OnBtnConfirm_Clicked");
                 rRun.Wait(0.2f);
+                Assert.Contains("IsLocked", rChanged);
                 Assert.Equal(50, Saved(rRun, "GameActor", "CoinCount"));
                 Assert.Equal(1, BagCount(rRun, 1102));
                 Assert.Equal("50", rRun.View<MainFrameController>("KNMainFrame").MainFrame.PlayerCoin);
@@ -468,10 +471,30 @@ namespace Game.Tests
                 rRun.Wait(0.5f);
                 Assert.Equal(-1, Saved(rRun, "GameLevel", "CurStageIndex"));
                 Assert.NotNull(rRun.Player.AvatarGo);
+                rRun.Run("key A");
+                rRun.Wait(0.5f);
+                rRun.Run("key D");
+                rRun.Wait(0.5f);
+                Assert.Equal(-1, Saved(rRun, "GameLevel", "CurStageIndex"));
+                Assert.NotNull(rRun.Mode.GameSceneManager.CurStageInfo);
                 rRun.Run("key D");
                 rRun.Wait(0.5f);
                 Assert.Equal(1001, rRun.Mode.GameSceneManager.CurStageInfo.ID);
                 Assert.DoesNotContain("[Exception]", rRun.Output);
+            }
+            // Below the first stage or past the last, a restart and a step back still play a stage.
+            foreach (string sLevel in new[] { "-1", "8" })
+            {
+                using (GameRun rRun = new GameRun())
+                {
+                    rRun.Save("GameLevel", "{\"CurStageIndex\":" + sLevel + "}");
+                    rRun.Start();
+                    Assert.NotNull(rRun.Mode.GameSceneManager.CurStageInfo);
+                    rRun.Run("key A");
+                    rRun.Wait(0.5f);
+                    Assert.NotNull(rRun.Mode.GameSceneManager.CurStageInfo);
+                    Assert.DoesNotContain("[Exception]", rRun.Output);
+                }
             }
         }
 

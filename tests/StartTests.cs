@@ -1,3 +1,5 @@
+using System.IO;
+using System.Text.RegularExpressions;
 using Game;
 using Knight.Core;
 using UnityEngine;
@@ -37,6 +39,17 @@ namespace Game.Tests
                 Assert.Equal(rPlayer.AvatarGo, rCamera.CameraSettings.Target);
                 Vector3 rToPlayer = rPlayer.AvatarGo.transform.position - Camera.main.transform.position;
                 Assert.True(Vector3.Angle(Camera.main.transform.forward, rToPlayer) < 1f);
+            }
+            // An avatar without a material manager keeps its look and the start goes on.
+            string sAvatar = "game/avatar/player.ab/Player.prefab";
+            string sNoManager = Regex.Replace(File.ReadAllText(Path.Combine(GameRun.Root, "assets", sAvatar)), "\\{\\s*\"type\":\"ActorMaterialManager\".*?\\]\\s*\\}\\s*\\}", "{}", RegexOptions.Singleline);
+            using (GameRun rRun = new GameRun(true, null, GameRun.ArenaAssetsWith(sAvatar, sNoManager)))
+            {
+                rRun.Save("GameActor", "{\"ChosenSkinID\":1102}");
+                rRun.Start();
+                Assert.Null(rRun.Player.AvatarGo.GetComponent<ActorMaterialManager>());
+                Assert.NotNull(rRun.View<MainFrameController>("KNMainFrame"));
+                Assert.DoesNotContain("[Exception]", rRun.Output);
             }
         }
     }

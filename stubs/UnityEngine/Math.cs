@@ -15,9 +15,10 @@ namespace UnityEngine
         public static int Clamp(int nValue, int nMin, int nMax) { return nValue < nMin ? nMin : (nValue > nMax ? nMax : nValue); }
         public static float Clamp01(float fValue) { return Clamp(fValue, 0f, 1f); }
         /// <summary>
-        /// As documented: a at t = 0, exactly b at t = 1, clamped between.
+        /// a + (b - a) * t with t clamped to 0..1, as the engine computes it: at t = 1 the result
+        /// can round to a float next to b.
         /// </summary>
-        public static float Lerp(float fA, float fB, float fT) { return fT >= 1f ? fB : fA + (fB - fA) * Clamp01(fT); }
+        public static float Lerp(float fA, float fB, float fT) { return fA + (fB - fA) * Clamp01(fT); }
         public static float InverseLerp(float fA, float fB, float fValue) { return fA != fB ? Clamp01((fValue - fA) / (fB - fA)) : 0f; }
         public static float Max(float fA, float fB) { return fA > fB ? fA : fB; }
         public static int Max(int nA, int nB) { return nA > nB ? nA : nB; }
