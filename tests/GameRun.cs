@@ -178,13 +178,7 @@ namespace Game.Tests
         /// </summary>
         public static string ArenaAssetsWith(string sFile, string sText)
         {
-            string sDir = NewDir();
-            foreach (string sSource in Directory.GetFiles(sArenaAssets.Value, "*", SearchOption.AllDirectories))
-            {
-                string sTarget = Path.Combine(sDir, Path.GetRelativePath(sArenaAssets.Value, sSource));
-                Directory.CreateDirectory(Path.GetDirectoryName(sTarget));
-                File.Copy(sSource, sTarget);
-            }
+            string sDir = MakeArenaAssets();
             File.WriteAllText(Path.Combine(sDir, sFile), sText);
             return sDir;
         }
