@@ -196,7 +196,7 @@ namespace Game
                 Name = GetRandomName();
 
                 //敌人初始化
-                TSingleton<EventManager>.Instance.Distribute(10003, this);
+                TSingleton<EventManager>.Instance.Distribute(GameEvent.kEventCreatePlayer, this);
 
                 //随机敌人数据.
                 UpdateAIActorMaterialAndEffect();

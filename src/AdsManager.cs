@@ -299,14 +299,14 @@ namespace Game
         public void CreateNotifyAds()
         {
             NotificationAd.Load(mNotifyPID);
-            // After the notification ad ends, the turntable popup opens and event 40001 is sent
+            // After the notification ad ends, the turntable popup opens and the notify-ads event is sent
             // once the view is ready.
             NotificationAd.Callback = (isSuccessfulView, isCallToActionClicked) =>
             {
                 Debug.Log($"isSuccessfulView : {isSuccessfulView}, isCallToActionClicked : {isCallToActionClicked}");
                 FrameManager.Instance.OpenPopupUI("KNTurntable", (rView) =>
                 {
-                    TSingleton<EventManager>.Instance.Distribute(40001);
+                    TSingleton<EventManager>.Instance.Distribute(GameEvent.kEventNotifyAds);
                 });
             };
         }

@@ -54,7 +54,7 @@ namespace Game
         
         #region GameEvent
         
-        [Event(60001)]
+        [Event(GameEvent.kEventOpenAwardsBox)]
         private void OpenAwardBoxView(EventArg eventArg)
         {
             // Every event argument must be an AwardConfigItem. ID 1 is shown as a localized text
@@ -66,7 +66,7 @@ namespace Game
                 if (awardConfig.ID == 1)
                 {
                     string award = string.Format(
-                        TSingleton<LocalizationManager>.Instance.GetMultiLanguage(67),
+                        TSingleton<LocalizationManager>.Instance.GetMultiLanguage(MultiLanguageID.ShowCoinCount),
                         awardConfig.Count);
                     AwardBox.CurGainAwards.Add(new CurAward()
                     {

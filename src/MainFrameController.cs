@@ -116,7 +116,7 @@ namespace Game
         
         #region GameEvent
         
-        [Event(50001)]
+        [Event(GameEvent.kEventEnterGameDirect)]
         private void EnterGamePanelDirect(EventArg rEventArg)
         {
             // The flag is cleared before the countdown starts, so a repeated event cannot start a
@@ -173,13 +173,13 @@ namespace Game
 
         #region GameEvent
         
-        [Event(31001)]
+        [Event(GameEvent.kEventUpdateCoin)]
         protected void OnEventUpdateCoin_Handler(EventArg rEventArg)
         {
             MainFrame.PlayerCoin = TSingleton<Account>.Instance.GameActor.Value.CoinCount.ToString();
         }
         
-        [Event(31002)]
+        [Event(GameEvent.kEventUpdateRushItem)]
         protected void OnEventUpdateRushItem_Handler(EventArg rEventArg)
         {
             MainFrame.RushItemCount = TSingleton<Account>.Instance.GetRushItemCount().ToString();
@@ -287,14 +287,14 @@ namespace Game
             }
         }
         
-        [Event(10001)]
+        [Event(GameEvent.KEventGameRestart)]
         private void OnGameOverResultHandler(EventArg rEventArg)
         {
             MainFrame.IsDisplayGameStart = true;
             FrameManager.Instance.CloseView(GUID);
         }
         
-        [Event(10003)]
+        [Event(GameEvent.kEventCreatePlayer)]
         private void OnGameCreatePlayerHandler(EventArg rEventArg)
         {
             Actor actor = rEventArg.Get<Actor>(0);
@@ -310,7 +310,7 @@ namespace Game
             MainFrame.PlayerNames = items;
         }
         
-        [Event(10002)]
+        [Event(GameEvent.kEventGameKillEnemy)]
         private void OnGameKillEnemyHandler(EventArg rEventArg)
         {
             var killCount = TSingleton<World>.Instance.GameMode.KillCount;
