@@ -553,9 +553,7 @@ namespace Game
                 }
             }
 
-            string rRealNewName = "【" + rCityName + "】" + rLastName;
-
-            return rRealNewName;
+            return "【" + rCityName + "】" + rLastName;
         }
 
         public void StartBuff()

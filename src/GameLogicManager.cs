@@ -46,7 +46,6 @@ namespace Game
 
             await TSingleton<SoundAssetLoader>.Instance.Load("game/sound.ab");
 
-            var sSide = new GameLocalization();
             LocalizationManager.Instance.Initialize(new GameLocalization());
 
             // If ad creation fails, the exception is logged and startup continues without ads.

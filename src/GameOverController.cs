@@ -161,8 +161,7 @@ namespace Game
 
             GameOver.IsDisplayRelivePanel = false;
             GameOver.IsDisplayResultPanel = true;
-            bool result = TSingleton<World>.Instance.GameMode.IsWin;
-            GameOver.IsDisplayResultWin = result;
+            GameOver.IsDisplayResultWin = TSingleton<World>.Instance.GameMode.IsWin;
             GameOver.CoinCount = CalculateCoin().ToString();
             GameOver.RankCount = TSingleton<World>.Instance.GameMode.GetPlayerRank().ToString();
             GameOver.KillCount = TSingleton<World>.Instance.GameMode.KillCount.ToString();

@@ -45,7 +45,7 @@ namespace Game
                 return;
             }
 
-            this.SceneGo = rSceneLoadReq.SceneGo as GameObject;
+            this.SceneGo = rSceneLoadReq.SceneGo;
 
             //parse data
             var rSkinNode = JsonParser.Parse(this.CurStageInfo.Skins);

@@ -336,7 +336,7 @@ namespace Game
             MainFrame.KillCount = string.Format(killTxt,0);
             // The item button is enabled only if the account holds at least one item, and the use
             // count is read from the account again; the item stays hidden until Go ends.
-            MainFrame.IsItemActive = TSingleton<Account>.Instance.GetRushItemCount() == 0 ? false : true;
+            MainFrame.IsItemActive = TSingleton<Account>.Instance.GetRushItemCount() != 0;
             mClickCount = TSingleton<Account>.Instance.GetRushItemCount();
             MainFrame.ClickCount = mClickCount.ToString();
             MainFrame.IsItemDisplay = false;

@@ -17,7 +17,7 @@ namespace Game
     /// </summary>
     public class SignInController : ViewController
     {
-        [GameBinding("SignIn"),]
+        [GameBinding("SignIn")]
         public SignInViewModel SignIn;
         /// <summary>
         /// The seven rows of the window being shown, rebuilt by RefreshPanel. The claim handler

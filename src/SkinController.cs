@@ -24,7 +24,7 @@ namespace Game
         /// so changes made here have to be mirrored back onto the list.
         /// </summary>
         [GameBinding("SkinItem")]
-        public global::Game.SkinItem CurSkinItem;
+        public SkinItem CurSkinItem;
 
         /// <summary>
         /// This is 0-based. Add 1 to get the EBagItemType and the item table Type.
@@ -36,7 +36,7 @@ namespace Game
         {
             await base.OnInitialize();
             mCurTabIndex = 0;
-            GameSkin.SkinItems = new ObservableList<global::Game.SkinItem>();
+            GameSkin.SkinItems = new ObservableList<SkinItem>();
             GetSkinItems(mCurTabIndex);
             GameSkin.SkinItems.Refresh();
             // Index 0 assumes the tab has at least one item. An empty tab would throw here.
@@ -258,7 +258,7 @@ namespace Game
                 // Item table Type is 1-based, so tab 0 matches Type 1.
                 if (rRow.Type == aType + 1)
                 {
-                    global::Game.SkinItem rItem = new global::Game.SkinItem();
+                    SkinItem rItem = new SkinItem();
                     rItem.SkinID = rRow.ID;
                     rItem.IsLocked = true;
                     // An item counts as owned when any bag entry has its ID. Count is ignored.

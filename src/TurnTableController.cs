@@ -392,7 +392,7 @@ namespace Game
                 mIsClickedBtnLottery = false;
                 // C# % keeps the sign, so a stop at -1820 becomes -20. That is the same pose, and
                 // the stored angle stays between -360 and 360.
-                mLastAngleZ = (TurnTable.RealRotateAngle.z)%360;
+                mLastAngleZ = TurnTable.RealRotateAngle.z%360;
             }
         }
 
@@ -581,9 +581,8 @@ namespace Game
         /// Only the first entry of the award is granted. Coins (ID 1) add that entry's count, and
         /// any other ID adds one unit to the bag.
         /// </summary>
-        private void SaveAwardToBag(int aIndex)
+        private void SaveAwardToBag(int nIndex)
         {
-            int nIndex = aIndex;
             //是否为银章
             if (mAwardList[nIndex].Awards[0].ID == 1)
             {

@@ -462,12 +462,11 @@ namespace Game
 
         protected void OnPlayerCollider(Actor rPlayer1, Actor rPlayer2)
         {
-            bool isHitArses = false;
             // Both directions are always computed. The result is true if either actor was struck
             // from behind, and the second call must not be skipped when the first already returned
             // true.
-            isHitArses = CalcHitMove(rPlayer1, rPlayer2) ? true : isHitArses;
-            isHitArses = CalcHitMove(rPlayer2, rPlayer1) ? true : isHitArses;
+            bool isHitArses = CalcHitMove(rPlayer1, rPlayer2);
+            isHitArses |= CalcHitMove(rPlayer2, rPlayer1);
             // 设置碰撞特效
             if (rPlayer1 == mMainPlayer)
             {
