@@ -208,8 +208,8 @@ namespace Game
                 q = q * q2;
             }
 
-            Vector3 r = q.eulerAngles;
-            mActor.TargetYawRandin = r.y % 360;
+            Vector3 rEuler = q.eulerAngles;
+            mActor.TargetYaw = rEuler.y % 360;
             mActor.NeedAutoRotate = true;
             // A zero min or max means use the Constant defaults. The next decision time is Lerped
             // between them, e.g. 1 and 3 with t 0.5 gives 2 seconds.

@@ -84,7 +84,7 @@ namespace Game
 
         public bool IsDied { get; set; }
 
-        public float TargetYawRandin { get; set; }
+        public float TargetYaw { get; set; }
 
         public bool NeedAutoRotate { get; set; }
 
@@ -330,7 +330,7 @@ namespace Game
         public void UpdateActorHaloEffect(int nHaloItemID)
         {
             // Works the same way as the shadow method, but uses the halo list.
-            RofItemRow rShadowData = TSingleton<RofManager>.Instance.RofItemTable.GetDataByID(nHaloItemID);
+            RofItemRow rHaloData = TSingleton<RofManager>.Instance.RofItemTable.GetDataByID(nHaloItemID);
 
             //销毁
             if (HaloEffect != null)
@@ -342,16 +342,16 @@ namespace Game
             }
             HaloEffect = new List<GameObject>();
 
-            if (rShadowData != null)
+            if (rHaloData != null)
             {
-                var jsonNode = Knight.Core.WindJson.JsonParser.Parse(rShadowData.EffectBind);
+                var jsonNode = Knight.Core.WindJson.JsonParser.Parse(rHaloData.EffectBind);
                 var bindData = jsonNode.ToObject<EffectBindData>();
                 for (int i = 0; i < bindData.Datas.Count; i++)
                 {
                     var rData = bindData.Datas[i];
-                    GameObject rEffect = TSingleton<EffectPool>.Instance.Alloc(rShadowData.ResName);
+                    GameObject rEffect = TSingleton<EffectPool>.Instance.Alloc(rHaloData.ResName);
                     HaloEffect.Add(rEffect);
-                    rEffect.name = rShadowData.ResName;
+                    rEffect.name = rHaloData.ResName;
                     TransformFollow rTransFollow = rEffect.ReceiveComponent<TransformFollow>();
                     rTransFollow.IsFollowPos = true;
                     rTransFollow.PositionOffset = new Vector3(rData.Offset[0], rData.Offset[1], rData.Offset[2]);
@@ -503,9 +503,9 @@ namespace Game
                 return mTempPos;
             }
 
-            Vector3 v3 = TSingleton<World>.Instance.GameMode.MainCamera.WorldToScreenPoint(AvatarGo.transform.position);
+            Vector3 rScreenPos = TSingleton<World>.Instance.GameMode.MainCamera.WorldToScreenPoint(AvatarGo.transform.position);
             Vector2 result = Vector2.zero;
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(FrameManager.Instance.PlayerNamesRootTrans, v3, UnityEngine.UI.UIRoot.Instance.UICamera, out result);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(FrameManager.Instance.PlayerNamesRootTrans, rScreenPos, UnityEngine.UI.UIRoot.Instance.UICamera, out result);
 
             mTempPos.x = result.x;
             // The label is shifted 80 UI units up from the feet so it sits above the head.

@@ -154,12 +154,12 @@ namespace Game
                 return;
             }
 
-            float rTargetValue = mActor.TargetYawRandin;
+            float rTargetValue = mActor.TargetYaw;
             float rRotationYValue = mActor.AvatarGo.transform.localEulerAngles.y;
 
             // Euler yaw wraps at 360. Adding 360 to the smaller value makes the next step take the
             // short way, so 350 to 10 becomes 350 to 370.
-            if (Math.Abs(rRotationYValue - mActor.TargetYawRandin) > 180)
+            if (Math.Abs(rRotationYValue - mActor.TargetYaw) > 180)
             {
                 //角度边界问题.
                 if (rRotationYValue < rTargetValue)
@@ -176,9 +176,9 @@ namespace Game
             if (Mathf.Abs(rTargetValue - rRotationYValue) < Constant.AILookRotationTime)
             {
                 Vector3 rTempLocalEuler = mActor.AvatarGo.transform.localEulerAngles;
-                rTempLocalEuler.y = mActor.TargetYawRandin;
+                rTempLocalEuler.y = mActor.TargetYaw;
                 mActor.AvatarGo.transform.localEulerAngles = rTempLocalEuler;
-                mActor.TargetYawRandin = 0.0f;
+                mActor.TargetYaw = 0.0f;
                 mActor.NeedAutoRotate = false;
             }
             else

@@ -22,7 +22,7 @@ namespace Game
     /// </summary>
     public class CurShowAward
     {
-        public string mCurAwardImg { get; set; }
-        public string mCurAwardName { get; set; }
+        public string CurAwardImg { get; set; }
+        public string CurAwardName { get; set; }
     }
 }

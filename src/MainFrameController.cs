@@ -37,7 +37,7 @@ namespace Game
         /// <summary>
         /// Copy of GameActor VideoCount, the number of ad rewards still allowed today.
         /// </summary>
-        private int mvideoCount;
+        private int mVideoCount;
         private int mIsReady=0;
         #region LifeCircle
         protected override async Task OnInitialize()
@@ -55,7 +55,7 @@ namespace Game
                 TSingleton<Account>.Instance.GameActor.Value.VideoCount = Constant.GetGainCionCountByVideo();
                 TSingleton<Account>.Instance.GameActor.Value.VideoDateTime = DateTime.Now.Ticks;
             }
-            mvideoCount = TSingleton<Account>.Instance.GameActor.Value.VideoCount;
+            mVideoCount = TSingleton<Account>.Instance.GameActor.Value.VideoCount;
 
             TSingleton<AdsManager>.Instance.ShowBannerAds();
 
@@ -222,8 +222,8 @@ namespace Game
                 TSingleton<Account>.Instance.GameActor.Value.VideoCount = Constant.GetGainCionCountByVideo();
                 TSingleton<Account>.Instance.GameActor.Value.VideoDateTime = DateTime.Now.Ticks;
             }
-            mvideoCount = TSingleton<Account>.Instance.GameActor.Value.VideoCount;
-            if (mvideoCount==0)
+            mVideoCount = TSingleton<Account>.Instance.GameActor.Value.VideoCount;
+            if (mVideoCount==0)
             {
                 Toast.Instance.Show(TSingleton<LocalizationManager>.Instance.GetMultiLanguage(66),3);
                 return;
@@ -246,7 +246,7 @@ namespace Game
                             Toast.Instance.Show(string.Format(TSingleton<LocalizationManager>.Instance.GetMultiLanguage(63),Constant.GetAddCoinNumByVideo()),3);
                         }
                         TSingleton<Account>.Instance.GameActor.Value.VideoCount--;
-                        mvideoCount = TSingleton<Account>.Instance.GameActor.Value.VideoCount;
+                        mVideoCount = TSingleton<Account>.Instance.GameActor.Value.VideoCount;
                         // The coin gain and the lower ad count are saved together.
                         TSingleton<Account>.Instance.GameActor.Save();
                     }

@@ -404,7 +404,7 @@ namespace Game
         {
             mCurTurtableItems = new List<RofTurntableRow>();
             var rowNum = TSingleton<RofManager>.Instance.RofTurntable.RowNum;
-            CurShowAward mCurAward = new CurShowAward();
+            CurShowAward rCurAward = new CurShowAward();
             for (int i = 0; i < rowNum; i++)
             {
                 var item = TSingleton<RofManager>.Instance.RofTurntable.GetDataByRow(i);
@@ -426,21 +426,21 @@ namespace Game
                 // wheel shows the last one.
                 for (int j = 0; j < mAwardList[i].Awards.Length; j++)
                 {
-                    var addId = mAwardList[i].Awards[j];
+                    var rAward = mAwardList[i].Awards[j];
                     // ID 1 is the coin award, shown with a fixed icon and the entry's count. Other
                     // IDs are looked up in the item table.
-                    if (addId.ID == 1)
+                    if (rAward.ID == 1)
                     {
-                        mCurAward.mCurAwardName = string.Format(TSingleton<LocalizationManager>.Instance.GetMultiLanguage(MultiLanguageID.ShowCoinCount),addId.Count);
-                        mCurAward.mCurAwardImg = "icon_yinzhang";
+                        rCurAward.CurAwardName = string.Format(TSingleton<LocalizationManager>.Instance.GetMultiLanguage(MultiLanguageID.ShowCoinCount),rAward.Count);
+                        rCurAward.CurAwardImg = "icon_yinzhang";
                     }
                     else
                     {
-                        var item2 = TSingleton<RofManager>.Instance.RofItemTable.GetDataByID(addId.ID);
-                        mCurAward.mCurAwardName = item2.Name;
-                        mCurAward.mCurAwardImg = item2.Icon;
+                        var rItemRow = TSingleton<RofManager>.Instance.RofItemTable.GetDataByID(rAward.ID);
+                        rCurAward.CurAwardName = rItemRow.Name;
+                        rCurAward.CurAwardImg = rItemRow.Icon;
                     }
-                    if (mCurAward == null)
+                    if (rCurAward == null)
                     {
                         Debug.LogError("未找到奖励");
                         break;
@@ -449,36 +449,36 @@ namespace Game
                     switch (i)
                     {
                         case 7:
-                            TurnTable.AwardName0 = mCurAward.mCurAwardName;
-                            TurnTable.AwardImg0 = mCurAward.mCurAwardImg;
+                            TurnTable.AwardName0 = rCurAward.CurAwardName;
+                            TurnTable.AwardImg0 = rCurAward.CurAwardImg;
                             break;
                         case 6:
-                            TurnTable.AwardName1 = mCurAward.mCurAwardName;
-                            TurnTable.AwardImg1 = mCurAward.mCurAwardImg;
+                            TurnTable.AwardName1 = rCurAward.CurAwardName;
+                            TurnTable.AwardImg1 = rCurAward.CurAwardImg;
                             break;
                         case 5:
-                            TurnTable.AwardName2 = mCurAward.mCurAwardName;
-                            TurnTable.AwardImg2 = mCurAward.mCurAwardImg;
+                            TurnTable.AwardName2 = rCurAward.CurAwardName;
+                            TurnTable.AwardImg2 = rCurAward.CurAwardImg;
                             break;
                         case 4:
-                            TurnTable.AwardName3 = mCurAward.mCurAwardName;
-                            TurnTable.AwardImg3 = mCurAward.mCurAwardImg;
+                            TurnTable.AwardName3 = rCurAward.CurAwardName;
+                            TurnTable.AwardImg3 = rCurAward.CurAwardImg;
                             break;
                         case 3:
-                            TurnTable.AwardName4 = mCurAward.mCurAwardName;
-                            TurnTable.AwardImg4 = mCurAward.mCurAwardImg;
+                            TurnTable.AwardName4 = rCurAward.CurAwardName;
+                            TurnTable.AwardImg4 = rCurAward.CurAwardImg;
                             break;
                         case 2:
-                            TurnTable.AwardName5 = mCurAward.mCurAwardName;
-                            TurnTable.AwardImg5 = mCurAward.mCurAwardImg;
+                            TurnTable.AwardName5 = rCurAward.CurAwardName;
+                            TurnTable.AwardImg5 = rCurAward.CurAwardImg;
                             break;
                         case 1:
-                            TurnTable.AwardName6 = mCurAward.mCurAwardName;
-                            TurnTable.AwardImg6 = mCurAward.mCurAwardImg;
+                            TurnTable.AwardName6 = rCurAward.CurAwardName;
+                            TurnTable.AwardImg6 = rCurAward.CurAwardImg;
                             break;
                         case 0:
-                            TurnTable.AwardName7 = mCurAward.mCurAwardName;
-                            TurnTable.AwardImg7 = mCurAward.mCurAwardImg;
+                            TurnTable.AwardName7 = rCurAward.CurAwardName;
+                            TurnTable.AwardImg7 = rCurAward.CurAwardImg;
                             break;
                         default:
                             break;
@@ -496,17 +496,17 @@ namespace Game
         {
             int nIndex = -1;
             // The integer Range excludes its upper bound, so the roll is 0 to 98.
-            int result = UnityEngine.Random.Range(0, 99);
+            int nRoll = UnityEngine.Random.Range(0, 99);
             // The list must hold at least one entry.
-            int c = aProbalityList[0];
-            if (c > result)
+            int nTotal = aProbalityList[0];
+            if (nTotal > nRoll)
             {
                 return 0;
             }
             for (int i = 1; i < aProbalityList.Count; i++)
             {
-                c += aProbalityList[i];
-                if (c > result)
+                nTotal += aProbalityList[i];
+                if (nTotal > nRoll)
                 {
                     nIndex = i;
                     break;

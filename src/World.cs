@@ -530,8 +530,8 @@ namespace Game
                 // The main player's knockback grows with the stage index and is capped at 1. So a
                 // high stage index can never make the player easier to push than the unscaled
                 // value.
-                float binRate = Mathf.Min(1.0f, Constant.MainAnyScale + TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex * Constant.HardScaleFactorPer);
-                rForceMovePlayer.ForceMoveSpeed *= binRate;
+                float hardRate = Mathf.Min(1.0f, Constant.MainAnyScale + TSingleton<Account>.Instance.GameLevel.Value.CurStageIndex * Constant.HardScaleFactorPer);
+                rForceMovePlayer.ForceMoveSpeed *= hardRate;
             }
 
             // This records who last bumped the actor, so that on death its score goes to that
