@@ -14,7 +14,7 @@ namespace Game.Tests
         private const string TwoRush = "{\"Items\":[{\"ItemID\":1401,\"Count\":2}]}";
 
         [Fact]
-        public void Job2_StartRoundSpawnsNamedRivalsAndRunsReadyGo()
+        public void StartRoundSpawnsNamedRivalsAndRunsReadyGo()
         {
             using (GameRun rRun = new GameRun())
             {
@@ -52,7 +52,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job3_DragTurnsAndScoreSetsSpeedScaleAndCamera()
+        public void DragTurnsAndScoreSetsSpeedScaleAndCamera()
         {
             using (GameRun rRun = Round())
             {
@@ -84,7 +84,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job4_RivalOutsideTheArenaTurnsBackInside()
+        public void RivalOutsideTheArenaTurnsBackInside()
         {
             using (GameRun rRun = Round())
             {
@@ -112,7 +112,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job5_TouchingActorsAreKnockedApartWithHitEffect()
+        public void TouchingActorsAreKnockedApartWithHitEffect()
         {
             using (GameRun rRun = Round())
             {
@@ -140,7 +140,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job6_FallsKillAndTheLastOneStandingWins()
+        public void FallsKillAndTheLastOneStandingWins()
         {
             using (GameRun rRun = Round(null, null, "{\"CurStageIndex\":1}"))
             {
@@ -168,7 +168,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job7_GameOverCountsDownSkipsToResultsAndContinueStartsTheNextRound()
+        public void GameOverCountsDownSkipsToResultsAndContinueStartsTheNextRound()
         {
             using (GameRun rRun = Round("{\"CoinCount\":5}"))
             {
@@ -204,7 +204,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job8_RushItemBoostsSpendsOneAndLocksForTheCooldown()
+        public void RushItemBoostsSpendsOneAndLocksForTheCooldown()
         {
             using (GameRun rRun = Round(null, TwoRush))
             {

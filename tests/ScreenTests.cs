@@ -10,12 +10,12 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Jobs 9 to 16: coin videos, skins, turntable, sign-in, message box, award popup, levels, ads.
+    /// Coin videos, skins, turntable, sign-in, message box, award popup, levels, ads.
     /// </summary>
     public class ScreenTests
     {
         [Fact]
-        public void Job9_CoinVideoPaysSpendsTheDaysVideosAndRefillsNextDay()
+        public void CoinVideoPaysSpendsTheDaysVideosAndRefillsNextDay()
         {
             using (GameRun rRun = new GameRun())
             {
@@ -52,7 +52,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job10_SkinsBuyAfterConfirmShowAwardAndEquip()
+        public void SkinsBuyAfterConfirmShowAwardAndEquip()
         {
             using (GameRun rRun = new GameRun())
             {
@@ -97,7 +97,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job11_TurntableSpinsAfterVideoOrFreeAfterNotifyAndRefillsNextDay()
+        public void TurntableSpinsAfterVideoOrFreeAfterNotifyAndRefillsNextDay()
         {
             using (GameRun rRun = new GameRun())
             {
@@ -132,7 +132,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job12_SignInClaimsOncePerDayAndHidesAfter21()
+        public void SignInClaimsOncePerDayAndHidesAfter21()
         {
             using (GameRun rRun = new GameRun())
             {
@@ -170,7 +170,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job13_MessageBoxShowsOpenersTextsAndRunsItsActions()
+        public void MessageBoxShowsOpenersTextsAndRunsItsActions()
         {
             using (GameRun rRun = new GameRun())
             {
@@ -193,7 +193,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job14_AwardPopupListsCoinsAsTextAndItemsByIconAndName()
+        public void AwardPopupListsCoinsAsTextAndItemsByIconAndName()
         {
             using (GameRun rRun = new GameRun())
             {
@@ -210,7 +210,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job15_KeysDAndAJumpLevelsRebuildRestartAndSave()
+        public void KeysDAndAJumpLevelsRebuildRestartAndSave()
         {
             using (GameRun rRun = new GameRun())
             {
@@ -238,7 +238,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job16_AdsBannerInterstitialExitAndNotification()
+        public void AdsBannerInterstitialExitAndNotification()
         {
             using (GameRun rRun = new GameRun(false))
             {

@@ -10,7 +10,7 @@ namespace Game.Tests
     public class StartTests
     {
         [Fact]
-        public void Job1_StartBuildsTheWorldAndShowsTheMainFrame()
+        public void StartBuildsTheWorldAndShowsTheMainFrame()
         {
             using (GameRun rRun = new GameRun())
             {

@@ -17,7 +17,7 @@ namespace Game.Tests
     public class SystemTests
     {
         [Fact]
-        public void Job17_ProgressSurvivesARestart()
+        public void ProgressSurvivesARestart()
         {
             string sSaveDir;
             using (GameRun rRun = new GameRun())
@@ -46,7 +46,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job18_TablesLoadFromTheBundleOrFromTheConfiguredFolder()
+        public void TablesLoadFromTheBundleOrFromTheConfiguredFolder()
         {
             using (GameRun rRun = new GameRun(false))
             {
@@ -90,7 +90,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job19_MessagesRoundTripAndServerTimeSyncs()
+        public void MessagesRoundTripAndServerTimeSyncs()
         {
             foreach (Type rType in typeof(CommonN64).Assembly.GetTypes().Where(rType => typeof(INetMessage).IsAssignableFrom(rType)))
             {
@@ -138,7 +138,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job20_CountsFormatAndVectorsParse()
+        public void CountsFormatAndVectorsParse()
         {
             Assert.Equal("1.23亿", LogicUtilTool.ToCountString(123456789));
             Assert.Equal("5.68万", LogicUtilTool.ToCountString(56789));
