@@ -225,7 +225,7 @@ namespace Game
             foreach (Actor rTmp in rSearchList)
             {
                 if (rTmp == mActor ||
-                    (rExclusiveList.IndexOf(rTmp) >= 0 && rExclusiveList.Count > 0)) { continue; }
+                    rExclusiveList.IndexOf(rTmp) >= 0) { continue; }
                 if (rPlayer == null)
                 {
                     rPlayer = rTmp;

@@ -330,10 +330,6 @@ namespace Game
             if (StageState < GameStageState.GameReadyGo || StageState > GameStageState.GameRelive)
                 return;
             //
-            if (StageState == GameStageState.GameStarting)
-            {
-            }
-            //
             if (mPlayers != null)
             {
                 for (int i = 0; i < mPlayers.Count; ++i)
