@@ -334,10 +334,10 @@ namespace Game
             MainFrame.IsDisplayGamePad = true;
             string killTxt = TSingleton<LocalizationManager>.Instance.GetMultiLanguage(24);
             MainFrame.KillCount = string.Format(killTxt,0);
-            // The item button is enabled only if the account holds at least one item, and the use
-            // count is read from the account again; the item stays hidden until Go ends.
-            MainFrame.IsItemActive = TSingleton<Account>.Instance.GetRushItemCount() != 0;
+            // The use count is read from the account again, and the item button is enabled only if
+            // the account holds at least one item; the item stays hidden until Go ends.
             mClickCount = TSingleton<Account>.Instance.GetRushItemCount();
+            MainFrame.IsItemActive = mClickCount != 0;
             MainFrame.ClickCount = mClickCount.ToString();
             MainFrame.IsItemDisplay = false;
             
