@@ -232,6 +232,15 @@ namespace Game
             // This re-adds the main player after OnPlayerDied took it out. Calling it while the
             // player is still listed would put it in the list twice.
             mPlayers.Add(mMainPlayer);
+            // The last rivals may have fallen while the player was out of the list, where the win
+            // check in OnPlayerDied cannot see it; coming back alone wins the round.
+            if (mPlayers.Count == 1)
+            {
+                IsWin = true;
+                StageState = GameStageState.GameRelive;
+                SoundManager.Instance.PlayMulti("victory");
+                FrameManager.Instance.OpenPopupUI("KNGameOver");
+            }
         }
 
         /// <summary>

@@ -369,8 +369,15 @@ namespace Game.Tests
                 rRun.Run("click KNGameOver OnBtnVedio_Clicked");
                 Assert.Contains("[Ads] video 160531 played to the end", rRun.Output.Substring(nMark));
                 Assert.False(rRun.IsOpen("KNGameOver"));
+                // the last rivals fall before the revived player is back
+                foreach (Actor rRival in rRun.Rivals())
+                {
+                    Fall(rRival);
+                }
                 rRun.Wait(1.6f);
                 Assert.Contains(rRun.Player, rRun.Mode.Players);
+                Has(rRun, "[Sound] victory");
+                Assert.True(rRun.Mode.IsWin && Over(rRun).IsDisplayResultWin);
                 Coins(rRun, 90);
                 Clean(rRun);
             }
