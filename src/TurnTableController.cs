@@ -275,6 +275,13 @@ namespace Game
         [DataBinding]
         protected void OnBtnClose_Clicked(EventArg rEventArg)
         {
+            // The spin was spent when the wheel started, so closing before it stops still grants
+            // the picked award.
+            if (mIsClickedBtnLottery)
+            {
+                SaveAwardToBag(mCurAwardIndex);
+                mIsClickedBtnLottery = false;
+            }
             FrameManager.Instance.CloseView(this.GUID);
         }
         

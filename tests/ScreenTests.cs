@@ -128,6 +128,16 @@ namespace Game.Tests
                 Spin(rRun, rTable);
                 Assert.Equal(2, Data().LotteryCount);
                 Assert.Single(Awards(rRun));
+
+                // closed before the wheel stops, the spent spin still pays its award
+                rRun.Run("click KNAwardMassageBox OnBtnConfirm_Clicked");
+                int nBefore = Data().CoinCount + Account.Instance.GameBag.Value.Items.Sum(rItem => rItem.Count);
+                rRun.Run("click KNTurntable OnBtnLottery_Clicked");
+                rRun.Wait(1f);
+                rRun.Run("click KNTurntable OnBtnClose_Clicked");
+                Assert.False(rRun.IsOpen("KNTurntable"));
+                Assert.Equal(1, Saved(rRun, "GameActor", "LotteryCount"));
+                Assert.True(Data().CoinCount + Account.Instance.GameBag.Value.Items.Sum(rItem => rItem.Count) > nBefore);
             }
         }
 
