@@ -438,8 +438,9 @@ namespace Game
             }
             //
             SoundManager.Instance.PlayMulti("fall");
-            //
-            if (StageState != GameStageState.GameEnd)
+            // A result stands once its popup is asked for (GameRelive), so a later death in the
+            // frames before it opens neither flips it nor opens a second one.
+            if (StageState != GameStageState.GameEnd && StageState != GameStageState.GameRelive)
             {
                 // 当剩下自己一个人的时候，游戏获胜
                 if (mPlayers.Count == 1 && mPlayers[0] == mMainPlayer)

@@ -158,10 +158,13 @@ namespace Game.Tests
                 rRun.Wait(0.4f);
                 Assert.Equal(2, rRun.Player.Score);
 
+                // the player, already falling off the road, drops out a frame after the last rival
+                rRun.Player.AvatarGo.transform.position = new Vector3(25f, -4f, 0f);
                 Fall(rRivals[1]);
                 Fall(rRivals[2]);
                 rRun.Wait(0.2f);
                 Has(rRun, "[Sound] victory");
+                Assert.DoesNotContain("[Sound] fail", rRun.Output);
                 Assert.True(rRun.Mode.IsWin && Over(rRun).IsDisplayResultWin);
                 Clean(rRun);
             }
