@@ -288,6 +288,9 @@ namespace Game
         [DataBinding]
         protected void OnBtnLottery_Clicked(EventArg rEventArg)
         {
+            // A tap while the wheel turns would play a video or take the free spin for a spin
+            // that DoLottery then ignores.
+            if (mIsClickedBtnLottery) { return; }
             // A new day restores the day's spin count on the account before the check below.
             if (CheckCurDateIsOverOneDay())//检测是否跨天
             {

@@ -110,7 +110,8 @@ namespace Game.Tests
                 Assert.Equal(3, Data().LotteryCount);
 
                 rRun.Run("click KNTurntable OnBtnLottery_Clicked");
-                Assert.Contains("[Ads] video 160531 played to the end", rRun.Output);
+                rRun.Run("click KNTurntable OnBtnLottery_Clicked");
+                Assert.Single(Lines(rRun.Output, "video 160531 played to the end"));
                 Assert.Equal(2, Saved(rRun, "GameActor", "LotteryCount"));
                 string sAward = Spin(rRun, rTable);
                 Assert.Equal(2, Data().LotteryCount);
