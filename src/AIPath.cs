@@ -141,7 +141,7 @@ namespace Game
             rList.Add(rStartLink.Position * Scale);
 
             bool bContinue = true;
-            List<PathLink> rRetList = new List<PathLink>();
+            List<PathLink> rVisitedList = new List<PathLink>();
 
             PathLink rCurrentLink = rStartLink;
             PathLink rMinDistanceLink = null;
@@ -151,7 +151,7 @@ namespace Game
                 float nDistance = MaxDistance;
                 foreach (PathLink rLink in rCurrentLink.Links)
                 {
-                    if (rRetList.IndexOf(rLink) >= 0) { continue; }
+                    if (rVisitedList.IndexOf(rLink) >= 0) { continue; }
                     float nTmp = Vector3.Distance(rLink.Position * Scale, rEndLink.Position * Scale);
                     if (nTmp < nDistance)
                     {
@@ -160,7 +160,7 @@ namespace Game
                     }
                     // Every neighbour examined is marked visited, not just the chosen one, so
                     // later steps cannot return to it.
-                    rRetList.Add(rLink);
+                    rVisitedList.Add(rLink);
                 }
 
                 bContinue = !(rMinDistanceLink == rEndLink || rMinDistanceLink == null);

@@ -115,19 +115,19 @@ namespace Game
         {
             if (mNextTime > Time.time) { return; }
 
-            Actor rPlayerActor = mActor.LastColliderPlayer;
+            Actor rExcludedActor = mActor.LastColliderPlayer;
             // A last collider with a lower score is dropped as the one to skip; otherwise it is
             // skipped only within 3 seconds of the hit.
-            if (rPlayerActor != null && rPlayerActor.Score < mActor.Score)
+            if (rExcludedActor != null && rExcludedActor.Score < mActor.Score)
             {
-                rPlayerActor = null;
+                rExcludedActor = null;
             }
             else
             {
-                rPlayerActor = Time.time - mLastColliderTimer > 3.0f ? null : mActor.LastColliderPlayer;
+                rExcludedActor = Time.time - mLastColliderTimer > 3.0f ? null : mActor.LastColliderPlayer;
             }
 
-            Actor rMinPlayer = SearchMinDistancePlayer(rPlayerActor);
+            Actor rMinPlayer = SearchMinDistancePlayer(rExcludedActor);
             if (rMinPlayer != null)
             {
                 RandMoveToDirection(rMinPlayer.AvatarGo.transform.position, false, 0, 0, true);
@@ -195,8 +195,8 @@ namespace Game
                 }
             }
 
-            Vector3 nTargetPositionVec = rTargetPosition - mActor.AvatarGo.transform.position;
-            Vector3 nTargetDirectionNormalized = nTargetPositionVec.normalized;
+            Vector3 rTargetOffset = rTargetPosition - mActor.AvatarGo.transform.position;
+            Vector3 nTargetDirectionNormalized = rTargetOffset.normalized;
             Quaternion q = Quaternion.LookRotation(nTargetDirectionNormalized, Vector3.up);
 
             if (bAllowRand)

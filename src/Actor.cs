@@ -428,10 +428,10 @@ namespace Game
         /// <summary>
         /// 角色位移.
         /// </summary>
-        /// <param name="rMoveSpeed"></param>
-        public void Move(Vector3 rMoveSpeed)
+        /// <param name="rOffset"></param>
+        public void Move(Vector3 rOffset)
         {
-            AvatarGo.transform.localPosition += rMoveSpeed;
+            AvatarGo.transform.localPosition += rOffset;
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace Game
 
         private float mCurSpeedTime;
 
-        private float mItemSpeedTimer;
+        private float mItemSpeedDuration;
 
         private GameObject mRushEffectGo;
 
@@ -24,7 +24,7 @@ namespace Game
         {
             mActor = rActor;
             mCurSpeedTime = 0.0f;
-            mItemSpeedTimer = 0.1f;
+            mItemSpeedDuration = 0.1f;
             mIsRunning = false;
         }
 
@@ -67,7 +67,7 @@ namespace Game
             }
 
             // The time check runs before the add, so the boost lasts one frame past the limit.
-            if (mCurSpeedTime >= mItemSpeedTimer)
+            if (mCurSpeedTime >= mItemSpeedDuration)
             {
                 Stop();
             }

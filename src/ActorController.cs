@@ -52,8 +52,8 @@ namespace Game
 
             // The raycast starts 3 units above the actor so it still hits road the actor has sunk
             // slightly into; the 0.1 drop keeps the feet inside the surface.
-            int rRoadLayer = 1 << LayerMask.NameToLayer("Road");
-            if (Physics.Raycast(rPos + Vector3.up * 3, Vector3.down, out mRayCastHit, 100, rRoadLayer))
+            int nRoadLayerMask = 1 << LayerMask.NameToLayer("Road");
+            if (Physics.Raycast(rPos + Vector3.up * 3, Vector3.down, out mRayCastHit, 100, nRoadLayerMask))
             {
                 mActor.AvatarGo.transform.position = mRayCastHit.point - Vector3.up * 0.1f;
             }
@@ -121,12 +121,12 @@ namespace Game
         public float CalcScale()
         {
             //受击缩放.
-            float rBaseZoom = 0;
+            float fHitZoom = 0;
             if (mActor.HitScaleTime > Time.time)
             {
                 // Hit zoom grows from 0 to 0.2 over HitScaleTime and drops back to 0 once the time
                 // has passed.
-                rBaseZoom = Mathf.Lerp(0, 0.2f, (Constant.HitScaleTime - (mActor.HitScaleTime - Time.time)) / Constant.HitScaleTime);
+                fHitZoom = Mathf.Lerp(0, 0.2f, (Constant.HitScaleTime - (mActor.HitScaleTime - Time.time)) / Constant.HitScaleTime);
             }
             
             //加分缩放
@@ -144,7 +144,7 @@ namespace Game
                 rScoreZoom = (mActor.Score - 1) * Constant.ScoreToScale;
             }
 
-            return 1 + rScoreZoom + rBaseZoom;
+            return 1 + rScoreZoom + fHitZoom;
         }
 
         protected void AIAutoRatation()

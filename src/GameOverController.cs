@@ -143,10 +143,10 @@ namespace Game
             {
                 // Example: at 2.3 s the label shows 5 - 2 = 3 and the progress is 1 - 0.3 = 0.7,
                 // so the ring drains once per second.
-                float delta = Mathf.Floor(mCurCountdownTime);
-                float curDeltaTime = (mCurCountdownTime - delta);
-                GameOver.CountdownTime = (mTotalCountdownTime - delta).ToString();
-                GameOver.CountdownTimerProgress = 1 - curDeltaTime;
+                float fWholeSeconds = Mathf.Floor(mCurCountdownTime);
+                float fSecondFraction = (mCurCountdownTime - fWholeSeconds);
+                GameOver.CountdownTime = (mTotalCountdownTime - fWholeSeconds).ToString();
+                GameOver.CountdownTimerProgress = 1 - fSecondFraction;
                 mCurCountdownTime += Time.deltaTime;
             }
         }
@@ -333,16 +333,16 @@ namespace Game
         /// </summary>
         private int CalculateCoin()
         {
-            int winCoin = 0;
+            int nGainCoin = 0;
             if (TSingleton<World>.Instance.GameMode.IsWin)
             {
-                winCoin = TSingleton<World>.Instance.GameMode.GameSceneManager.CurStageInfo.StageWinCoin + TSingleton<World>.Instance.GameMode.KillCount * Constant.GetCionCountByKill();
+                nGainCoin = TSingleton<World>.Instance.GameMode.GameSceneManager.CurStageInfo.StageWinCoin + TSingleton<World>.Instance.GameMode.KillCount * Constant.GetCionCountByKill();
             }
             else
             {
-                winCoin = TSingleton<World>.Instance.GameMode.GameSceneManager.CurStageInfo.StageLoseCoin + TSingleton<World>.Instance.GameMode.KillCount * Constant.GetCionCountByKill();
+                nGainCoin = TSingleton<World>.Instance.GameMode.GameSceneManager.CurStageInfo.StageLoseCoin + TSingleton<World>.Instance.GameMode.KillCount * Constant.GetCionCountByKill();
             }
-            return winCoin;
+            return nGainCoin;
         }
 
         /// <summary>

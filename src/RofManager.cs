@@ -418,10 +418,10 @@ namespace Game
                             rGameConfigDir = rParseNode["GameConfig"].AsString;
                             Debug.LogError(rGameConfigDir);
 
-                            DirectoryInfo rFileInfo = new DirectoryInfo(rGameConfigDir);
+                            DirectoryInfo rDirInfo = new DirectoryInfo(rGameConfigDir);
                             // A folder that does not exist returns false, so loading falls back to
                             // the bundle.
-                            return rFileInfo.Exists;
+                            return rDirInfo.Exists;
                         }
                     }
                 }

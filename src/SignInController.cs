@@ -41,10 +41,9 @@ namespace Game
         [DataBinding]
         void OnBtnReceived_Clicked(EventArg rEventArg)
         {
-            // CheckCurDayIsReceived returns true when a claim is allowed, meaning a full day has
-            // passed since the last claim. Despite its name, false means the player already
-            // claimed today.
-            if (!CheckCurDayIsReceived())
+            // CheckCanReceiveToday returns true when a full day has passed since the last claim;
+            // false means the player already claimed today.
+            if (!CheckCanReceiveToday())
             {
                 return;
             }
@@ -102,7 +101,7 @@ namespace Game
 
             //如果不为0则说明还没到这周的结尾
             //人为的不将这周总的周数加1
-            if (nCurReceivedDay % 7 == 0 && !CheckCurDayIsReceived())
+            if (nCurReceivedDay % 7 == 0 && !CheckCanReceiveToday())
             {
                 // Right after finishing a week (for example 7 claims, claimed today), the finished
                 // week stays on screen until the next claim opens. Then the window moves on to
@@ -136,7 +135,7 @@ namespace Game
                 //金币替代月饼
                 if (rAward.ID == 1)
                 {
-                    SignInItem rItem1 = new SignInItem()
+                    SignInItem rSignInItem = new SignInItem()
                     {
                         DayBg = string.Format(LocalizationManager.Instance.GetMultiLanguage(31), nTotalWeeks * 7 + i + 1),
                         DayIndex = mCurSignInItems[i].ID,
@@ -145,11 +144,11 @@ namespace Game
                         IsReceived = CheckWhichDayIsReceived(mCurSignInItems[i].ID, nCurReceivedDay),
                         AwardCount = "x" + rAward.Count,
                     };
-                    rSignInItems.Add(rItem1);
+                    rSignInItems.Add(rSignInItem);
                 }
                 else
                 {
-                    SignInItem rItem1 = new SignInItem()
+                    SignInItem rSignInItem = new SignInItem()
                     {
                         DayBg = string.Format(LocalizationManager.Instance.GetMultiLanguage(31), nTotalWeeks * 7 + i + 1),
                         DayIndex = mCurSignInItems[i].ID,
@@ -158,7 +157,7 @@ namespace Game
                         IsReceived = CheckWhichDayIsReceived(mCurSignInItems[i].ID, nCurReceivedDay),
                         AwardCount = "x" + rAward.Count,
                     };
-                    rSignInItems.Add(rItem1);
+                    rSignInItems.Add(rSignInItem);
                 }
             }
 
@@ -178,19 +177,19 @@ namespace Game
             // This is true when the claim count has reached this row's ID and at least one claim
             // has been recorded.
             SignIn.Is7Reveived = CheckWhichDayIsReceived(rSeventDayRow.ID, nCurReceivedDay);
-            SignIn.BtnReceiveSprite = CheckCurDayIsReceived()
+            SignIn.BtnReceiveSprite = CheckCanReceiveToday()
                 ? LocalizationManager.Instance.GetMultiLanguage(34)
                 : LocalizationManager.Instance.GetMultiLanguage(35);
             // IsCurDayReceived is actually true when a claim can be made now (see
-            // CheckCurDayIsReceived).
-            SignIn.IsCurDayReceived = CheckCurDayIsReceived();
+            // CheckCanReceiveToday).
+            SignIn.IsCurDayReceived = CheckCanReceiveToday();
         }
 
         /// <summary>
         /// This returns true when at least one whole day has passed since the last claim. With
         /// DateTime 0 (no claim yet), it is always true.
         /// </summary>
-        private bool CheckCurDayIsReceived()
+        private bool CheckCanReceiveToday()
         {
             DateTime rLastDateTime = new DateTime(Account.Instance.GameSignIn.Value.DateTime);
             DateTime rCurDateTime = DateTime.Now;

@@ -241,7 +241,7 @@ namespace Game
             RefreshSkinList(0);
         }
 
-        private void GetSkinItems(int aType)
+        private void GetSkinItems(int nTabIndex)
         {
             Bag rBag = Account.Instance.GameBag.Value;
             // An old save with no bag list gets an empty list, so the ownership scan works.
@@ -256,7 +256,7 @@ namespace Game
             {
                 RofItemRow rRow = rTableAll.GetDataByRow(i);
                 // Item table Type is 1-based, so tab 0 matches Type 1.
-                if (rRow.Type == aType + 1)
+                if (rRow.Type == nTabIndex + 1)
                 {
                     SkinItem rItem = new SkinItem();
                     rItem.SkinID = rRow.ID;
@@ -271,7 +271,7 @@ namespace Game
                         }
                     }
 
-                    switch (aType + 1)
+                    switch (nTabIndex + 1)
                     {
                         case (int)EBagItemType.EBIT_AVATAR:
                             rItem.IsChosen = Account.Instance.GameActor.Value.ChosenSkinID == rRow.ID;

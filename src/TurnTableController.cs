@@ -641,8 +641,8 @@ namespace Game
         /// </summary>
         private bool CheckCurDateIsOverOneDay()
         {
-            var lastPayTime = new DateTime(TSingleton<Account>.Instance.GameActor.Value.LotteryDateTime);
-            if (DateTime.Now.Date > lastPayTime.Date)
+            var rLastLotteryTime = new DateTime(TSingleton<Account>.Instance.GameActor.Value.LotteryDateTime);
+            if (DateTime.Now.Date > rLastLotteryTime.Date)
             {
                 return true;
             }
