@@ -32,16 +32,16 @@ namespace Game
             Links = new List<PathLink>();
 
             string sTransform_AIPath = "Platform_Config/AIPath";
-            Transform tTransform_AIPath = rSceneGo.transform.Find(sTransform_AIPath);
-            if (tTransform_AIPath == null)
+            Transform rTransform_AIPath = rSceneGo.transform.Find(sTransform_AIPath);
+            if (rTransform_AIPath == null)
             {
                 Debug.LogError(string.Format("Cannot find transform {0}", sTransform_AIPath));
                 return;
             }
 
-            for (int i = 0; i < tTransform_AIPath.childCount; i++)
+            for (int i = 0; i < rTransform_AIPath.childCount; i++)
             {
-                SphereCollider rSphere = tTransform_AIPath.GetChild(i).GetComponent<SphereCollider>();
+                SphereCollider rSphere = rTransform_AIPath.GetChild(i).GetComponent<SphereCollider>();
                 if (rSphere == null)
                 {
                     Debug.LogError("有一个节点没有SphereCollider.");
@@ -116,14 +116,14 @@ namespace Game
         public PathLink SearchMinDistanceLink(Vector3 rPosition)
         {
             PathLink rPathLink = null;
-            float nDistance = MaxDistance;
+            float fMinDistance = MaxDistance;
             foreach (PathLink rLink in Links)
             {
-                float nTmp = Vector3.Distance(rPosition, rLink.Position);
-                if (nTmp < nDistance)
+                float fDistance = Vector3.Distance(rPosition, rLink.Position);
+                if (fDistance < fMinDistance)
                 {
                     rPathLink = rLink;
-                    nDistance = nTmp;
+                    fMinDistance = fDistance;
                 }
             }
             return rPathLink;
@@ -148,15 +148,15 @@ namespace Game
             while (bContinue)
             {
                 rMinDistanceLink = null;
-                float nDistance = MaxDistance;
+                float fMinDistance = MaxDistance;
                 foreach (PathLink rLink in rCurrentLink.Links)
                 {
                     if (rVisitedList.IndexOf(rLink) >= 0) { continue; }
-                    float nTmp = Vector3.Distance(rLink.Position * Scale, rEndLink.Position * Scale);
-                    if (nTmp < nDistance)
+                    float fDistance = Vector3.Distance(rLink.Position * Scale, rEndLink.Position * Scale);
+                    if (fDistance < fMinDistance)
                     {
                         rMinDistanceLink = rLink;
-                        nDistance = nTmp;
+                        fMinDistance = fDistance;
                     }
                     // Every neighbour examined is marked visited, not just the chosen one, so
                     // later steps cannot return to it.

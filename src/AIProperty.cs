@@ -89,8 +89,8 @@ namespace Game
             AIStateBase rNextStatus = null;
             if (rNextState == AIState.Rand)
             {
-                float nRate = UnityEngine.Random.Range(0.0f, 1.0f);
-                if (nRate < Constant.AIWalkRandomFactor)
+                float fRate = UnityEngine.Random.Range(0.0f, 1.0f);
+                if (fRate < Constant.AIWalkRandomFactor)
                 {
                     rNextStatus = mStates[AIState.Walk];
                 }
@@ -163,12 +163,12 @@ namespace Game
         public bool IsInside()
         {
             List<PathLink> rLinks = World.Instance.GameMode.AIPath.Links;
-            float nSceneScale = World.Instance.GameMode.StageScale;
+            float fSceneScale = World.Instance.GameMode.StageScale;
             foreach (PathLink rLink in rLinks)
             {
                 // Node positions and radii are multiplied by StageScale so the check matches a
                 // scaled stage.
-                if (Vector3.Distance(mActor.AvatarGo.transform.position, rLink.Position * nSceneScale) < rLink.Radius * nSceneScale)
+                if (Vector3.Distance(mActor.AvatarGo.transform.position, rLink.Position * fSceneScale) < rLink.Radius * fSceneScale)
                 {
                     return true;
                 }
@@ -182,7 +182,7 @@ namespace Game
             return Vector3.Normalize(new Vector3(-v.x, 0, v.z));
         }
 
-        public void RandMoveToDirection(Vector3 rTargetPosition, bool bAllowRand, float nNextTimeMin = 0, float nNextTimeMax = 0, bool bAllowPath = false)
+        public void RandMoveToDirection(Vector3 rTargetPosition, bool bAllowRand, float fNextTimeMin = 0, float fNextTimeMax = 0, bool bAllowPath = false)
         {
             if (bAllowPath)
             {
@@ -203,8 +203,8 @@ namespace Game
             {
                 // Random turn of up to 90 degrees either way, so a walk wanders instead of heading
                 // straight.
-                float nAngle = UnityEngine.Random.Range(-90, 90);
-                Quaternion q2 = Quaternion.AngleAxis(nAngle, Vector3.up);
+                float fAngle = UnityEngine.Random.Range(-90, 90);
+                Quaternion q2 = Quaternion.AngleAxis(fAngle, Vector3.up);
                 q = q * q2;
             }
 
@@ -213,7 +213,7 @@ namespace Game
             mActor.NeedAutoRotate = true;
             // A zero min or max means use the Constant defaults. The next decision time is Lerped
             // between them, e.g. 1 and 3 with t 0.5 gives 2 seconds.
-            mNextTime = Time.time + Mathf.Lerp(nNextTimeMin == 0 ? Constant.AICondationSpaceTimeMin : nNextTimeMin, nNextTimeMax == 0 ? Constant.AICondationSpaceTimeMax : nNextTimeMax, UnityEngine.Random.Range(0.0f, 1.0f));
+            mNextTime = Time.time + Mathf.Lerp(fNextTimeMin == 0 ? Constant.AICondationSpaceTimeMin : fNextTimeMin, fNextTimeMax == 0 ? Constant.AICondationSpaceTimeMax : fNextTimeMax, UnityEngine.Random.Range(0.0f, 1.0f));
         }
 
         private Actor SearchMinDistancePlayer(params Actor[] exclusive)
@@ -248,7 +248,7 @@ namespace Game
         public PathLink SearchMinDistancePoint()
         {
             List<PathLink> rPoints = World.Instance.GameMode.AIPath.Links;
-            float nSceneScale = World.Instance.GameMode.StageScale;
+            float fSceneScale = World.Instance.GameMode.StageScale;
             PathLink rPath = null;
             foreach (PathLink rTmp in rPoints)
             {
@@ -258,8 +258,8 @@ namespace Game
                     continue;
                 }
 
-                if (Vector3.Distance(mActor.AvatarGo.transform.position, rTmp.Position * nSceneScale) <
-                    Vector3.Distance(mActor.AvatarGo.transform.position, rPath.Position * nSceneScale))
+                if (Vector3.Distance(mActor.AvatarGo.transform.position, rTmp.Position * fSceneScale) <
+                    Vector3.Distance(mActor.AvatarGo.transform.position, rPath.Position * fSceneScale))
                 {
                     rPath = rTmp;
                 }

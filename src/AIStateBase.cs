@@ -63,8 +63,8 @@ namespace Game
             PathLink rMinPath = mAIProperty.SearchMinDistancePoint();
             if (rMinPath == null) { return; }
 
-            float nSceneScale = World.Instance.GameMode.StageScale;
-            mAIProperty.RandMoveToDirection(rMinPath.Position * nSceneScale, false,
+            float fSceneScale = World.Instance.GameMode.StageScale;
+            mAIProperty.RandMoveToDirection(rMinPath.Position * fSceneScale, false,
                 Constant.AICondationSceneBoardSpaceTimeMin, Constant.AICondationSceneBoardSpaceTimeMax);
 
             mAIProperty.DoNextState(AIState.Rand);

@@ -218,29 +218,29 @@ namespace Game
             GameSceneManager rGameSceneManager = TSingleton<World>.Instance.GameMode.GameSceneManager;
 
             //1, Skin.
-            float rValue = UnityEngine.Random.Range(0.0f, 1.0f);
-            if (rValue < rGameSceneManager.CurStageInfo.HasSkinRate)
+            float fValue = UnityEngine.Random.Range(0.0f, 1.0f);
+            if (fValue < rGameSceneManager.CurStageInfo.HasSkinRate)
             {
                 // The integer Range excludes the upper bound, so every list index can be picked,
                 // but an empty list would throw on the indexer.
-                int rTempIdx = UnityEngine.Random.Range(0, rGameSceneManager.Skins.Count);
-                UpdateActorMaterial(rGameSceneManager.Skins[rTempIdx]);
+                int nTempIdx = UnityEngine.Random.Range(0, rGameSceneManager.Skins.Count);
+                UpdateActorMaterial(rGameSceneManager.Skins[nTempIdx]);
             }
 
             //2, 阴影.
-            rValue = UnityEngine.Random.Range(0.0f, 1.0f);
-            if (rValue < rGameSceneManager.CurStageInfo.HasShadowRate)
+            fValue = UnityEngine.Random.Range(0.0f, 1.0f);
+            if (fValue < rGameSceneManager.CurStageInfo.HasShadowRate)
             {
-                int rTempIdx = UnityEngine.Random.Range(0, rGameSceneManager.Shadows.Count);
-                UpdateActorShadowEffect(rGameSceneManager.Shadows[rTempIdx]);
+                int nTempIdx = UnityEngine.Random.Range(0, rGameSceneManager.Shadows.Count);
+                UpdateActorShadowEffect(rGameSceneManager.Shadows[nTempIdx]);
             }
 
             //3, 光圈.
-            rValue = UnityEngine.Random.Range(0.0f, 1.0f);
-            if (rValue < rGameSceneManager.CurStageInfo.HasHaloRate)
+            fValue = UnityEngine.Random.Range(0.0f, 1.0f);
+            if (fValue < rGameSceneManager.CurStageInfo.HasHaloRate)
             {
-                int rTempIdx = UnityEngine.Random.Range(0, rGameSceneManager.Halos.Count);
-                UpdateActorHaloEffect(rGameSceneManager.Halos[rTempIdx]);
+                int nTempIdx = UnityEngine.Random.Range(0, rGameSceneManager.Halos.Count);
+                UpdateActorHaloEffect(rGameSceneManager.Halos[nTempIdx]);
             }
         }
 
@@ -522,13 +522,13 @@ namespace Game
         {
             //名字为【城市名】加后缀.
             //后缀50%概率为普通玩家（Guest_+8位随机数字），否则从两个名字库中随机.
-            float rRandomValue = UnityEngine.Random.Range(0.0f, 1.0f);
-            int rRandCityIdx = UnityEngine.Random.Range(0, TSingleton<RofManager>.Instance.RofCityNamesTable.RowNum);
-            string rCityName = TSingleton<RofManager>.Instance.RofCityNamesTable.GetDataByRow(rRandCityIdx).Name;
+            float fRandomValue = UnityEngine.Random.Range(0.0f, 1.0f);
+            int nRandCityIdx = UnityEngine.Random.Range(0, TSingleton<RofManager>.Instance.RofCityNamesTable.RowNum);
+            string rCityName = TSingleton<RofManager>.Instance.RofCityNamesTable.GetDataByRow(nRandCityIdx).Name;
 
             string rLastName = string.Empty;
-            float rPlayerRandValue = UnityEngine.Random.Range(0.0f, 1.0f);
-            if (rPlayerRandValue > 0.5f)
+            float fPlayerRandValue = UnityEngine.Random.Range(0.0f, 1.0f);
+            if (fPlayerRandValue > 0.5f)
             {
                 rLastName = "Guest_";
                 for (int i = 0; i < 8; i++)
@@ -540,16 +540,16 @@ namespace Game
             else
             {
                 //再生成1个随机数.
-                int rRandValue = UnityEngine.Random.Range(0, 2);
-                if (rRandValue == 0)
+                int nRandValue = UnityEngine.Random.Range(0, 2);
+                if (nRandValue == 0)
                 {
-                    int rRandNameIdx = UnityEngine.Random.Range(0, TSingleton<RofManager>.Instance.RofNames1Table.RowNum);
-                    rLastName = TSingleton<RofManager>.Instance.RofNames1Table.GetDataByRow(rRandNameIdx).Name;
+                    int nRandNameIdx = UnityEngine.Random.Range(0, TSingleton<RofManager>.Instance.RofNames1Table.RowNum);
+                    rLastName = TSingleton<RofManager>.Instance.RofNames1Table.GetDataByRow(nRandNameIdx).Name;
                 }
                 else
                 {
-                    int rRandNameIdx = UnityEngine.Random.Range(0, TSingleton<RofManager>.Instance.RofNames2Table.RowNum);
-                    rLastName = TSingleton<RofManager>.Instance.RofNames2Table.GetDataByRow(rRandNameIdx).Name;
+                    int nRandNameIdx = UnityEngine.Random.Range(0, TSingleton<RofManager>.Instance.RofNames2Table.RowNum);
+                    rLastName = TSingleton<RofManager>.Instance.RofNames2Table.GetDataByRow(nRandNameIdx).Name;
                 }
             }
 

@@ -106,13 +106,13 @@ namespace Game
         {
             // Speed rises in a straight line with score and is scaled by the boost factor. For
             // example, score 3 gives BaseMoveSpeed + 2 * ScoreToMoveSpeed.
-            float rBaseMoveSpeed = mActor.MoveSpeedFactor * (Constant.BaseMoveSpeed + (mActor.Score - 1) * Constant.ScoreToMoveSpeed);
+            float fBaseMoveSpeed = mActor.MoveSpeedFactor * (Constant.BaseMoveSpeed + (mActor.Score - 1) * Constant.ScoreToMoveSpeed);
 
             //默认向前行走.
             Vector3 rBaseMoveDirection = mActor.AvatarGo.transform.forward;
 
             //位移.
-            mActor.Move(rBaseMoveSpeed * rBaseMoveDirection * fDeltaTime * 10f);
+            mActor.Move(fBaseMoveSpeed * rBaseMoveDirection * fDeltaTime * 10f);
         }
 
         /// <summary>
@@ -130,21 +130,21 @@ namespace Game
             }
             
             //加分缩放
-            float rScoreZoom = 0;
+            float fScoreZoom = 0;
             if (mActor.NewScoreTime > Time.time)
             {
-                float rScaleTimeFraction = (Constant.ScoreToScaleTime - (mActor.NewScoreTime - Time.time)) / Constant.ScoreToScaleTime;
-                rScoreZoom = UtilTool.OverShoot(rScaleTimeFraction, (mActor.Score - 1) * Constant.ScoreToScale, (mActor.NewScore - 1) * Constant.ScoreToScale);
+                float fScaleTimeFraction = (Constant.ScoreToScaleTime - (mActor.NewScoreTime - Time.time)) / Constant.ScoreToScaleTime;
+                fScoreZoom = UtilTool.OverShoot(fScaleTimeFraction, (mActor.Score - 1) * Constant.ScoreToScale, (mActor.NewScore - 1) * Constant.ScoreToScale);
             }
             else
             {
                 // Score is only committed to NewScore here, once the growth animation ends, so
                 // scoring, collision size and speed lag behind a new point.
                 mActor.Score = mActor.NewScore;
-                rScoreZoom = (mActor.Score - 1) * Constant.ScoreToScale;
+                fScoreZoom = (mActor.Score - 1) * Constant.ScoreToScale;
             }
 
-            return 1 + rScoreZoom + fHitZoom;
+            return 1 + fScoreZoom + fHitZoom;
         }
 
         protected void AIAutoRatation()
@@ -154,26 +154,26 @@ namespace Game
                 return;
             }
 
-            float rTargetValue = mActor.TargetYaw;
-            float rRotationYValue = mActor.AvatarGo.transform.localEulerAngles.y;
+            float fTargetValue = mActor.TargetYaw;
+            float fRotationYValue = mActor.AvatarGo.transform.localEulerAngles.y;
 
             // Euler yaw wraps at 360. Adding 360 to the smaller value makes the next step take the
             // short way, so 350 to 10 becomes 350 to 370.
-            if (Math.Abs(rRotationYValue - mActor.TargetYaw) > 180)
+            if (Math.Abs(fRotationYValue - mActor.TargetYaw) > 180)
             {
                 //角度边界问题.
-                if (rRotationYValue < rTargetValue)
+                if (fRotationYValue < fTargetValue)
                 {
-                    rRotationYValue += 360;
+                    fRotationYValue += 360;
                 }
                 else
                 {
-                    rTargetValue += 360;
+                    fTargetValue += 360;
                 }
             }
 
             // Once the gap is within one step the yaw snaps to the target and the turn ends.
-            if (Mathf.Abs(rTargetValue - rRotationYValue) < Constant.AILookRotationTime)
+            if (Mathf.Abs(fTargetValue - fRotationYValue) < Constant.AILookRotationTime)
             {
                 Vector3 rTempLocalEuler = mActor.AvatarGo.transform.localEulerAngles;
                 rTempLocalEuler.y = mActor.TargetYaw;
@@ -185,7 +185,7 @@ namespace Game
             {
                 //选择方向插值.
                 Vector3 rTempLocalEuler = mActor.AvatarGo.transform.localEulerAngles;
-                if (rTargetValue > rRotationYValue)
+                if (fTargetValue > fRotationYValue)
                 {
                     rTempLocalEuler.y += Constant.AILookRotationTime * Time.deltaTime * 10f;
                 }

@@ -79,25 +79,25 @@ namespace Game
         }
 
         //核心计算 得出玩家/怪物撞击后的潜行最小速度
-        public static float CalcHitMinMoveSpeed(float nScoreSub)
+        public static float CalcHitMinMoveSpeed(float fScoreSub)
         {
-            // Example: nScoreSub 10 gives 1.10*2 + 0.15*10 = 3.7.
-            return BaseMoveSpeed * 2 + HitScoreToSpeedMinRate * nScoreSub;
+            // Example: fScoreSub 10 gives 1.10*2 + 0.15*10 = 3.7.
+            return BaseMoveSpeed * 2 + HitScoreToSpeedMinRate * fScoreSub;
         }
 
         //核心计算 得出玩家/怪物撞击后的潜行最大速度
-        public static float CalcHitMaxMoveSpeed(float nScoreSub)
+        public static float CalcHitMaxMoveSpeed(float fScoreSub)
         {
-            // Example: nScoreSub 10 gives 5.85 + 0.225*10 = 8.1.
-            return HitForceMoveSpeed + HitScoreToSpeedMaxRate * nScoreSub;
+            // Example: fScoreSub 10 gives 5.85 + 0.225*10 = 8.1.
+            return HitForceMoveSpeed + HitScoreToSpeedMaxRate * fScoreSub;
         }
 
         //得出撞击物体后的强制移动速度
-        public static float CalcHitArsesForceMoveSpeedRate(float nScoreSub)
+        public static float CalcHitArsesForceMoveSpeedRate(float fScoreSub)
         {
-            // Float division, so nothing is truncated. Example: nScoreSub 10 gives 1.10 + 0.1 =
+            // Float division, so nothing is truncated. Example: fScoreSub 10 gives 1.10 + 0.1 =
             // 1.2.
-            return HitArsesForceMoveSpeedRate + nScoreSub / 100;
+            return HitArsesForceMoveSpeedRate + fScoreSub / 100;
         }
 
         //获取看视频赠送金币数

@@ -77,18 +77,18 @@ namespace Game
         async Task LoadFont()
         {
             // 默认字体。
-            var sABLoader = await ABLoader.Instance.LoadAsset("game/ui/font/syht.ab", "syht", ABPlatform.Instance.IsSumilateMode_GUI());
+            var rABLoader = await ABLoader.Instance.LoadAsset("game/ui/font/syht.ab", "syht", ABPlatform.Instance.IsSumilateMode_GUI());
             // If the bundle has no asset or it is not a Font, the texts keep their current font.
-            if (sABLoader.Asset != null)
+            if (rABLoader.Asset != null)
             {
-                var sFont = sABLoader.Asset as Font;
-                if (sFont != null)
+                var rFont = rABLoader.Asset as Font;
+                if (rFont != null)
                 {
                     // Passing true includes inactive Text components under GlobalsRoot.
-                    Text[] sTexts = UIRoot.Instance.GlobalsRoot.GetComponentsInChildren<Text>(true);
-                    for (int i = 0; i < sTexts.Length; ++i)
+                    Text[] rTexts = UIRoot.Instance.GlobalsRoot.GetComponentsInChildren<Text>(true);
+                    for (int i = 0; i < rTexts.Length; ++i)
                     {
-                        sTexts[i].font = sFont;
+                        rTexts[i].font = rFont;
                     }
                 }
             }

@@ -30,8 +30,8 @@ namespace Game
         public static Vector3 GetV3ByString(string rVec3Str)
         {
             // Needs a JSON array with at least three numbers.
-            var sJsonData = JsonParser.Parse(rVec3Str);
-            return new Vector3(sJsonData[0].AsFloat, sJsonData[1].AsFloat, sJsonData[2].AsFloat);
+            var rJsonData = JsonParser.Parse(rVec3Str);
+            return new Vector3(rJsonData[0].AsFloat, rJsonData[1].AsFloat, rJsonData[2].AsFloat);
         }
     }
 }

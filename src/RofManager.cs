@@ -74,8 +74,8 @@ namespace Game
             {
                 // A column descriptor is one length byte, that many name bytes and two more bytes,
                 // none used here. A 5-byte name skips 8 bytes.
-                byte iKeyLen = rTotalBuffer[nOffset];
-                nOffset += 1 + iKeyLen + 2;
+                byte nKeyLen = rTotalBuffer[nOffset];
+                nOffset += 1 + nKeyLen + 2;
             }
 
             //读取row信息

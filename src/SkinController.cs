@@ -322,15 +322,15 @@ namespace Game
         /// <summary>
         /// 设置皮肤道具
         /// </summary>
-        private void SetCurSkinItem(int aIndex)
+        private void SetCurSkinItem(int nIndex)
         {
-            CurSkinItem.SkinID = GameSkin.SkinItems[aIndex].SkinID;
-            CurSkinItem.SkinName = GameSkin.SkinItems[aIndex].SkinName;
-            CurSkinItem.ResName = GameSkin.SkinItems[aIndex].ResName;
-            CurSkinItem.SkinPhotoName = GameSkin.SkinItems[aIndex].SkinPhotoName;
-            CurSkinItem.SkinDetail = GameSkin.SkinItems[aIndex].SkinDetail;
-            CurSkinItem.IsChosen = GameSkin.SkinItems[aIndex].IsChosen;
-            CurSkinItem.IsLocked = GameSkin.SkinItems[aIndex].IsLocked;
+            CurSkinItem.SkinID = GameSkin.SkinItems[nIndex].SkinID;
+            CurSkinItem.SkinName = GameSkin.SkinItems[nIndex].SkinName;
+            CurSkinItem.ResName = GameSkin.SkinItems[nIndex].ResName;
+            CurSkinItem.SkinPhotoName = GameSkin.SkinItems[nIndex].SkinPhotoName;
+            CurSkinItem.SkinDetail = GameSkin.SkinItems[nIndex].SkinDetail;
+            CurSkinItem.IsChosen = GameSkin.SkinItems[nIndex].IsChosen;
+            CurSkinItem.IsLocked = GameSkin.SkinItems[nIndex].IsLocked;
             CurSkinItem.IsSelected = true;
 
             // The lock overlay follows the current item only.

@@ -50,8 +50,8 @@ namespace Game
             {
                 // Adds the real seconds elapsed since the last sync to the synced value. Example:
                 // synced 1000, 2.5 s later this gives 1002.5.
-                float sTimeCountNow = Time.realtimeSinceStartup - mStartCountTime;
-                mServerRealTime = mNetServerTime + (double)sTimeCountNow;
+                float fTimeCountNow = Time.realtimeSinceStartup - mStartCountTime;
+                mServerRealTime = mNetServerTime + (double)fTimeCountNow;
             }
             if (mTimeSync != null)
             {
@@ -62,9 +62,9 @@ namespace Game
         [MessageHandler((ushort)MessageProtoData.S2CTimeSync, "Game.Net.CommonN64")]
         void OnSyncServerTime(EventArg rEventArg)
         {
-            CommonN64 sData = rEventArg.Get<CommonN64>(0);
+            CommonN64 rData = rEventArg.Get<CommonN64>(0);
 
-            if (sData == null)
+            if (rData == null)
             {
                 return;
             }
@@ -73,7 +73,7 @@ namespace Game
 
             {
                 // 校验时间
-                double diff = mServerRealTime - sData.Value;
+                double diff = mServerRealTime - rData.Value;
                 if (diff > 1.0 || diff < - 1.0)
                 {
                     Debug.Log("本地同步的服务器时间和服务器发的服务器时间误差超过1秒了。");
@@ -83,8 +83,8 @@ namespace Game
 
             // Restarts elapsed counting from the moment this message arrives.
             mStartCountTime = Time.realtimeSinceStartup;
-            mNetServerTime = sData.Value;
-            mServerRealTime = sData.Value;
+            mNetServerTime = rData.Value;
+            mServerRealTime = rData.Value;
         }		
     }
 }

@@ -502,20 +502,20 @@ namespace Game
         /// exceeds the roll wins. Weights 30, 50, 20 give 0 for rolls 0-29, 1 for 30-79 and 2 for
         /// 80-98. If the total never exceeds the roll, -1 is returned.
         /// </summary>
-        private int CountProbality(IList<int> aProbalityList)
+        private int CountProbality(IList<int> rProbalityList)
         {
             int nIndex = -1;
             // The integer Range excludes its upper bound, so the roll is 0 to 98.
             int nRoll = UnityEngine.Random.Range(0, 99);
             // The list must hold at least one entry.
-            int nTotal = aProbalityList[0];
+            int nTotal = rProbalityList[0];
             if (nTotal > nRoll)
             {
                 return 0;
             }
-            for (int i = 1; i < aProbalityList.Count; i++)
+            for (int i = 1; i < rProbalityList.Count; i++)
             {
-                nTotal += aProbalityList[i];
+                nTotal += rProbalityList[i];
                 if (nTotal > nRoll)
                 {
                     nIndex = i;

@@ -294,9 +294,9 @@ namespace Game.Net
             for (int i = 0; i < nCount; i++)
             {
                 // Each entry gets a new instance, so list items never share state.
-                OnlinePlayerInfo tmp = new OnlinePlayerInfo();
-                tmp.Deserialize(rBuffer, nSize - nOffset, ref nOffset);
-                AllPlayer.Add(tmp);
+                OnlinePlayerInfo rPlayerInfo = new OnlinePlayerInfo();
+                rPlayerInfo.Deserialize(rBuffer, nSize - nOffset, ref nOffset);
+                AllPlayer.Add(rPlayerInfo);
             }
         }
     }

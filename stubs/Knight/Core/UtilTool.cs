@@ -128,8 +128,8 @@ namespace Knight.Core
         /// </summary>
         public static object Construct(Type rType, params object[] rArgs)
         {
-            BindingFlags sFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            return Activator.CreateInstance(rType, sFlags, null, rArgs, null);
+            BindingFlags rFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            return Activator.CreateInstance(rType, rFlags, null, rArgs, null);
         }
     }
 

@@ -132,10 +132,10 @@ namespace Knight.Framework.Net
             {
                 return;
             }
-            BindingFlags sFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            BindingFlags rFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             for (Type rType = rObject.GetType(); rType != null; rType = rType.BaseType)
             {
-                foreach (MethodInfo rMethod in rType.GetMethods(sFlags))
+                foreach (MethodInfo rMethod in rType.GetMethods(rFlags))
                 {
                     foreach (MessageHandlerAttribute rAttr in rMethod.GetCustomAttributes<MessageHandlerAttribute>())
                     {
