@@ -196,8 +196,7 @@ namespace Game
             }
 
             Vector3 rTargetOffset = rTargetPosition - mActor.AvatarGo.transform.position;
-            Vector3 nTargetDirectionNormalized = rTargetOffset.normalized;
-            Quaternion q = Quaternion.LookRotation(nTargetDirectionNormalized, Vector3.up);
+            Quaternion q = Quaternion.LookRotation(rTargetOffset.normalized, Vector3.up);
 
             if (bAllowRand)
             {

@@ -164,8 +164,7 @@ namespace Game
             // The offset is taken from the avatar's world forward but written as a local position,
             // so it lands 4 units behind and 1.2 up only while the avatar's rotation is identity
             // at load time.
-            Vector3 rPos = -4f * AvatarGo.transform.forward + Vector3.up * 1.2f;
-            smokeGo.transform.localPosition = rPos;
+            smokeGo.transform.localPosition = -4f * AvatarGo.transform.forward + Vector3.up * 1.2f;
             SmokeEffect = smokeGo.GetComponent<ParticleSystem>();
             // The smoke starts stopped and inactive; MoveForce switches it off again once a
             // knockback ends.

@@ -38,8 +38,7 @@ namespace Game
         /// </summary>
         public void Initialize(string rServerText)
         {
-            var sJsonNode = JsonParser.Parse(rServerText);
-            Servers = sJsonNode.ToList<ServerData>();
+            Servers = JsonParser.Parse(rServerText).ToList<ServerData>();
         }
 	}
 }

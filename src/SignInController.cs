@@ -164,8 +164,7 @@ namespace Game
             SignIn.Items = rSignInItems;
 
             // nEndNum is the seventh day of the current window.
-            int nSeventhDay = nEndNum;
-            RofSignInRow rSeventDayRow = RofManager.Instance.RofSignInTable.GetDataByID(nSeventhDay);
+            RofSignInRow rSeventDayRow = RofManager.Instance.RofSignInTable.GetDataByID(nEndNum);
             AwardConfigItem rAward7 =
                 JsonParser.Parse(rSeventDayRow.AwardConfigItem).ToObject<AwardConfigItem>();
             RofItemRow rItem7 = RofManager.Instance.RofItemTable.GetDataByID(rAward7.ID);
